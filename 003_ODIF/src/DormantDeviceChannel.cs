@@ -1,0 +1,80 @@
+using System;
+using System.Reflection;
+using ODIF.Extensions;
+
+namespace ODIF
+{
+    /// <summary>
+    /// Stands in for a channel known only by its path and links to the real channel once a device
+    /// list addition makes that path resolvable.
+    /// </summary>
+    public class DormantDeviceChannel : DeviceChannel, IReferenceable
+    {
+        private string _channelPath;
+        DeviceChannel linkedChannel;
+
+        public string channelPath
+        {
+            set
+            {
+                // Null and unchanged paths are ignored. Each accepted change adds another pair of
+                // list-change handlers.
+                if (value != _channelPath && value != null)
+                {
+                    _channelPath = value;
+                    Global.InputDeviceListChanged += Global_DeviceListChanged;
+                    Global.OutputDeviceListChanged += Global_DeviceListChanged;
+                }
+            }
+            get { return _channelPath; }
+        }
+
+        private void Global_DeviceListChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action.HasFlag(System.Collections.Specialized.NotifyCollectionChangedAction.Add) == false) return;
+            
+            // After linking, description, icon, value and handle are copied once, then property
+            // changes are mirrored both ways by reflected property name.
+            if(Global.Hashes.ContainsKey(channelPath))
+            {
+                linkedChannel = Global.Hashes[channelPath];
+
+                Global.ParentStore.AddUnique(this, linkedChannel.Parent);
+                this.referenceHandle = linkedChannel.referenceHandle;
+
+                this.ChannelDescription = linkedChannel.ChannelDescription;
+                this.ChannelIcon = linkedChannel.ChannelIcon;
+                this.Value = linkedChannel.Value;
+                linkedChannel.PropertyChanged += LinkedChannel_PropertyChanged;
+                this.PropertyChanged += DormantDeviceChannel_PropertyChanged;
+                Convert.ChangeType(this, linkedChannel.GetType());
+            }
+        }
+
+        private void DormantDeviceChannel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            // The mirroring stops because the Value setter raises PropertyChanged only when the
+            // value differs. The property named in the event must exist on both types.
+            if (linkedChannel != null) linkedChannel.GetType().GetProperty(e.PropertyName).SetValue(linkedChannel, this.GetType().GetProperty(e.PropertyName).GetValue(this));
+        }
+
+        private void LinkedChannel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            this.GetType().GetProperty(e.PropertyName).SetValue(this, sender.GetType().GetProperty(e.PropertyName).GetValue(sender));
+        }
+
+        bool isDormant = true;
+
+        public DormantDeviceChannel()
+        {
+
+        }
+
+        public DormantDeviceChannel(string channelPath)
+        {
+            this.channelPath = channelPath;
+        }
+
+        public string referenceHandle { get { return channelPath; } set { channelPath = value; } }
+    }
+}

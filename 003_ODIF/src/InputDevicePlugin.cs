@@ -1,0 +1,10 @@
+namespace ODIF
+{
+    /// <summary>
+    /// Adds nothing to DevicePlugin; its Devices collection comes from the base constructor.
+    /// </summary>
+    public class InputDevicePlugin : DevicePlugin
+    {
+        public InputDevicePlugin() { }
+    }
+}
