@@ -91,6 +91,7 @@ namespace ODIF
         #region Constructors and Deconstructors
         public DeviceChannel()
         {
+            Global.Mappings.CollectionChanged += Mappings_CollectionChanged;
         }
 
         public DeviceChannel(string channelName, DataFlowDirection dataFlowDirection, string channelDescription = "", ImageSource icon = null)
@@ -99,6 +100,7 @@ namespace ODIF
             ChannelDescription = channelDescription;
             ChannelIcon = icon;
             this.dataFlowDirection = dataFlowDirection;
+            Global.Mappings.CollectionChanged += Mappings_CollectionChanged;
         }
         #endregion
 

@@ -64,6 +64,7 @@ namespace ODIF
                 // The hash table is rebuilt after every add so the new device becomes reachable by
                 // hash.
                 Hash.BuildHash();
+                callDeviceListChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Add, device));
 
                 // Raised inside the lock, so a handler that adds or removes on another thread
                 // would wait until it returns.
@@ -87,8 +88,21 @@ namespace ODIF
 
                 // Unlike Add, removal neither touches the parent store nor rebuilds the hash.
                 _devices.Remove(device);
+                callDeviceListChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Remove, device));
                 DeviceRemoved?.Invoke(this, new DeviceEventArgs { Device = device, DevicePlugin = this._parentPlugin });
             }
+        }
+
+        /// <summary>
+        /// Tells the application of the change, as an output list change for an output device
+        /// plugin and as an input list change otherwise.
+        /// </summary>
+        private void callDeviceListChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            if (_parentPlugin is OutputDevicePlugin)
+                Global.CallOutputDeviceListChanged(this, e);
+            else
+                Global.CallInputDeviceListChanged(this, e);
         }
 
         IEnumerator<Device> IEnumerable<Device>.GetEnumerator()

@@ -24,7 +24,7 @@ namespace ODIF
                         foreach (Device d in Devices.ToArray())
                         {
                             d.Dispose();
-                            Devices.Remove(d as OutputDevice);
+                            Devices.Remove(d);
                         }
                     }
                 }

@@ -47,7 +47,6 @@ namespace ODIF
                 this.Value = linkedChannel.Value;
                 linkedChannel.PropertyChanged += LinkedChannel_PropertyChanged;
                 this.PropertyChanged += DormantDeviceChannel_PropertyChanged;
-                Convert.ChangeType(this, linkedChannel.GetType());
             }
         }
 

@@ -44,7 +44,7 @@ namespace ODIF
 
         public ICollection<Type> InstalledPlugins { get; set; }
 
-        public Dictionary<string, object> Hashes = new Dictionary<string, object>();
+        public Dictionary<string, dynamic> Hashes = new Dictionary<string, dynamic>();
 
         public AsyncObservableCollection<ApplicationMenuItem> MainMenu { get; set; }
 
@@ -52,7 +52,7 @@ namespace ODIF
 
         public Dictionary<object, string> InverseHashes { get; internal set; }
 
-        public Dictionary<object, object> ParentStore = new Dictionary<object, object>();
+        public Dictionary<object, dynamic> ParentStore = new Dictionary<object, dynamic>();
         /// <summary>
         /// The base setting group that contains all common application settings, some of which can be edited by plugins
         /// </summary>
@@ -115,9 +115,9 @@ namespace ODIF
             DeviceRemovedWatcher.Start();
 
             InstalledPlugins = new List<Type>();
-            Hashes = new Dictionary<string, object>();
+            Hashes = new Dictionary<string, dynamic>();
             InverseHashes = new Dictionary<object, string>();
-            this.ParentStore = new Dictionary<object, object>();
+            this.ParentStore = new Dictionary<object, dynamic>();
 
             buildMainMenu();
             buildToolbar();

@@ -54,6 +54,12 @@ namespace ODIF
         void AddDevice();
         void RemoveDevice(Device device);
     }
+    /// <summary>
+    /// Implemented by every plugin class; PluginContainer disposes instances through it.
+    /// </summary>
+    public interface IMPlugin : IDisposable
+    {
+    }
     public interface IReferenceable
     {
         string referenceHandle { get; set; }

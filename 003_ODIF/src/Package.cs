@@ -104,7 +104,7 @@ namespace ODIF
         /// <summary>
         /// Reference to the GlobalStore.Hashes R/O Dictionary of all hashable devices available.
         /// </summary>
-        public static Dictionary<string, object> Hashes { get => Store.Hashes; }
+        public static Dictionary<string, dynamic> Hashes { get => Store.Hashes; }
 
         /// <summary>
         /// Reference to the GlobalStore.InverseHashes Dictionary mapping hashed objects to their hashes.
@@ -114,7 +114,7 @@ namespace ODIF
         /// <summary>
         /// Reference to the GlobalStore.ParentStore Dictionary mapping objects to their parents.
         /// </summary>
-        public static Dictionary<object, object> ParentStore { get => Store.ParentStore; }
+        public static Dictionary<object, dynamic> ParentStore { get => Store.ParentStore; }
 
 
         #endregion

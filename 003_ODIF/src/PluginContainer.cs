@@ -289,6 +289,17 @@ namespace ODIF
         }
 
         /// <summary>
+        /// The devices of the plugin instance, when it is a DevicePlugin
+        /// </summary>
+        public System.Collections.Generic.IEnumerable<Device> Devices
+        {
+            get
+            {
+                return (_Instance as DevicePlugin)?.Devices ?? Enumerable.Empty<Device>();
+            }
+        }
+
+        /// <summary>
         /// Contains raw information from the plugin server.
         /// </summary>
         public DLFile PluginServerInfo

@@ -95,13 +95,13 @@ namespace ODIF
         ///  Configuration file. Each SettingControl type will require different configuration keys.
         /// </summary>
         [JsonIgnore]
-        public System.Collections.Generic.Dictionary<string, object> configuration { get; set; }
+        public System.Collections.Generic.Dictionary<string, dynamic> configuration { get; set; }
 
         /// <summary>
         ///  Setting Value
         /// </summary>
         [JsonProperty(ItemTypeNameHandling = TypeNameHandling.Objects)]
-        public object settingValue {
+        public dynamic settingValue {
             get{ return _settingValue; }
             set
             {
@@ -152,7 +152,7 @@ namespace ODIF
             enabled = Enabled;
             restartRequired = false;
             descriptionVisibility = DescriptionVisibility.SubText;
-            configuration = new System.Collections.Generic.Dictionary<string, object>();
+            configuration = new System.Collections.Generic.Dictionary<string, dynamic>();
 
             //add strings to dictionaries
             LocalizedStrings.Add(Name);

@@ -154,7 +154,7 @@ namespace ODIF
         }
 
         // Extensions to SettingGroup
-        public static object getSetting(this SettingGroup group, params string[] settingPath)
+        public static dynamic getSetting(this SettingGroup group, params string[] settingPath)
         {
             Setting setting = group.getSettingObject(settingPath);
             if (setting.settingType == SettingType.Integer)

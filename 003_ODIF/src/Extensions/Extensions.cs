@@ -114,7 +114,7 @@ namespace ODIF.Extensions
         /// <summary>
         /// A null key returns null before the lookup, which would otherwise throw.
         /// </summary>
-        public static Object GetOrNull<T, U>(this Dictionary<T, U> dic, T key)
+        public static dynamic GetOrNull<T, U>(this Dictionary<T, U> dic, T key)
         {
             if (key == null)
                 return null;
@@ -135,6 +135,30 @@ namespace ODIF.Extensions
 
             foreach (TKey key in keysToDelete)
                 dictionary.Remove(key);
+        }
+    }
+}
+
+namespace ODIF.Extensions
+{
+    /// <summary>
+    /// Writes a value as its ToString text.
+    /// </summary>
+    public class toString : Newtonsoft.Json.JsonConverter
+    {
+        public override bool CanConvert(Type objectType)
+        {
+            return true;
+        }
+
+        public override object ReadJson(Newtonsoft.Json.JsonReader reader, Type objectType, object existingValue, Newtonsoft.Json.JsonSerializer serializer)
+        {
+            return reader.Value;
+        }
+
+        public override void WriteJson(Newtonsoft.Json.JsonWriter writer, object value, Newtonsoft.Json.JsonSerializer serializer)
+        {
+            writer.WriteValue(value?.ToString());
         }
     }
 }
