@@ -53,13 +53,14 @@ namespace ODIF
         private void DormantDeviceChannel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // The mirroring stops because the Value setter raises PropertyChanged only when the
-            // value differs. The property named in the event must exist on both types.
-            if (linkedChannel != null) linkedChannel.GetType().GetProperty(e.PropertyName).SetValue(linkedChannel, this.GetType().GetProperty(e.PropertyName).GetValue(this));
+            // value differs. The property named in the event must exist on both types; one with no
+            // setter this type can reach (IsInUse) is not mirrored.
+            if (linkedChannel != null && linkedChannel.GetType().GetProperty(e.PropertyName).CanWrite) linkedChannel.GetType().GetProperty(e.PropertyName).SetValue(linkedChannel, this.GetType().GetProperty(e.PropertyName).GetValue(this));
         }
 
         private void LinkedChannel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            this.GetType().GetProperty(e.PropertyName).SetValue(this, sender.GetType().GetProperty(e.PropertyName).GetValue(sender));
+            if (this.GetType().GetProperty(e.PropertyName).CanWrite) this.GetType().GetProperty(e.PropertyName).SetValue(this, sender.GetType().GetProperty(e.PropertyName).GetValue(sender));
         }
 
         bool isDormant = true;

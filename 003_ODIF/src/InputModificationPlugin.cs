@@ -43,7 +43,7 @@ namespace ODIF
             {
                 // While _Value is null any assignment raises the event, including null over null;
                 // otherwise an equal value is ignored.
-                if (_Value == null || _Value != value)
+                if (_Value == null || !Equals(_Value, value))
                 {
                     _Value = value;
                     if (PropertyChanged != null)

@@ -1,0 +1,88 @@
+using System.Linq;
+using ODIF;
+using Xunit;
+
+namespace DorbeZa.Tests
+{
+    public class MappingTests
+    {
+        private static Device[] devices;
+
+        /// <summary>
+        /// One active pad with one device and one active output plugin with one device.
+        /// </summary>
+        private static void start()
+        {
+            TestEnvironment.InstallTestPlugins();
+            Global.LoadPlugins(true);
+            foreach (var plugin in Global.Plugins.Where(p => p.PluginType != PluginTypes.InputModification))
+            {
+                plugin.DynamicDevicesCount = 1;
+                plugin.activate();
+            }
+            devices = Global.Plugins.SelectMany(p => p.Devices).ToArray();
+        }
+
+        private static DeviceChannel channel(string path)
+        {
+            return Global.Hashes[path];
+        }
+
+        [Fact]
+        public void AValueReachesMappedChannelsDirectlyAndThroughAModificationPlugin()
+        {
+            start();
+            DeviceChannel source = channel("TestPad.inPad1.inA");
+            InitialMappingConnector mapping = MappingExtensions.CreateMapping("TestPad.inPad1.inA", "TestOut.outOut1.outX");
+            mapping.Connectors.Add(new MappingConnector
+            {
+                Plugin = Global.Plugins.Single(p => p.PluginClassType == typeof(InvertPlugin)),
+                Mappings = { channel("TestOut.outOut1.outY") }
+            });
+            Assert.False(source.IsInUse);
+            Global.Mappings.Add(mapping);
+            Assert.True(source.IsInUse);
+
+            source.Value = true;
+            Assert.True(channel("TestOut.outOut1.outX").Value);
+            Assert.False(channel("TestOut.outOut1.outY").Value);
+            source.Value = false;
+            Assert.False(channel("TestOut.outOut1.outX").Value);
+            Assert.True(channel("TestOut.outOut1.outY").Value);
+
+            Global.Mappings.Remove(mapping);
+            Assert.False(source.IsInUse);
+        }
+
+        [Fact]
+        public void SimplifyMappingsMergesMappingsOfOneSourceAndDropsEmptyOnes()
+        {
+            start();
+            Global.Mappings.Add(MappingExtensions.CreateMapping("TestPad.inPad1.inA", "TestOut.outOut1.outX"));
+            Global.Mappings.Add(MappingExtensions.CreateMapping("TestPad.inPad1.inA", "TestOut.outOut1.outY"));
+            Global.Mappings.Add(MappingExtensions.CreateMapping("TestPad.inPad1.inA", "TestOut.outOut1.outX"));
+            Global.Mappings.Add(MappingExtensions.CreateMapping("No.such.path", "TestOut.outOut1.outX"));
+
+            MappingExtensions.SimplifyMappings();
+
+            InitialMappingConnector merged = Global.Mappings.Single();
+            Assert.Same(channel("TestPad.inPad1.inA"), merged.SourceChannel);
+            Assert.Equal(new[] { "TestOut.outOut1.outX", "TestOut.outOut1.outY" }, merged.Mappings.Select(c => c.referenceHandle));
+            Assert.False(merged.toBasicMapping().DestinationChannel != null);
+        }
+
+        [Fact]
+        public void BasicAndSavedFormsOfAMapping()
+        {
+            start();
+            InitialMappingConnector mapping = MappingExtensions.CreateMapping(channel("TestPad.inPad1.inA"), channel("TestOut.outOut1.outX"));
+            Assert.Same(channel("TestOut.outOut1.outX"), mapping.toBasicMapping().DestinationChannel);
+            mapping.Connectors.Add(new MappingConnector { Mappings = { channel("TestOut.outOut1.outY") } });
+            Assert.True(mapping.toBasicMapping().IsAdvanced);
+
+            SerializableMappingConnector saved = mapping.toSerializable();
+            Assert.Equal(new[] { "TestOut.outOut1.outX" }, saved.Mappings);
+            Assert.Equal(new[] { "TestOut.outOut1.outY" }, saved.Connectors.Single().Mappings);
+        }
+    }
+}
