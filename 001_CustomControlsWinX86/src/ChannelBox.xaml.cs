@@ -1,6 +1,7 @@
 namespace CustomControls_WinX86
 {
     using ODIF;
+    using InputDevice = ODIF.InputDevice;
     using System;
     using System.ComponentModel;
     using System.Windows;

@@ -6,6 +6,7 @@ namespace CustomControls_WinX86
     using System.Windows.Controls;
     using System.Windows.Input;
     using ODIF;
+    using InputDevice = ODIF.InputDevice;
 
     /// <summary>
     /// Interaction logic for ChannelMenu.xaml

@@ -65,7 +65,7 @@ namespace CustomControls_WinX86
                 return ODIF.Global.Plugins.Where(p =>
                     (p.PluginType == PluginTypes.InputDevice && p.isActive) ||
                     (p.PluginType == PluginTypes.OutputDevice && p.isActive) ||
-                    (p.PluginType == PluginTypes.ModificationDevice && p.isActive &&
+                    (p.PluginType == PluginTypes.InputModification && p.isActive &&
                                 p.Instance != null &&
                                 (p.Instance as ODIF.DevicePlugin).Devices.Where(d => d.dataFlowDirection == DataFlowDirection.Input).Count() > 0 &&
                                 (p.Instance as ODIF.DevicePlugin).Devices.Where(d => d.dataFlowDirection == DataFlowDirection.Input).FirstOrDefault().Channels.Where(c => c.dataFlowDirection == DataFlowDirection.Output).Count() > 0));

@@ -73,7 +73,7 @@ namespace CustomControls_WinX86
             InitializeComponent();
 
             DependencyPropertyDescriptor.FromProperty(MappingConnectorProperty,
-                typeof(InputChannelBoxMenu)).AddValueChanged(this, (sender, args) =>
+                typeof(MappingConnector)).AddValueChanged(this, (sender, args) =>
             {
             });
         }

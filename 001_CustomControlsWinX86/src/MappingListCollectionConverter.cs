@@ -38,7 +38,7 @@ namespace CustomControls_WinX86
             Button b = new Button { Width = 200, Content = "≡", Padding = new Thickness(0) };
 
             //Filter determintion because of plugins that arent compatible as output devices or if plugin type is even unknown/ no output plugin
-            ODIF.mappingIOTypes mappingIOType = ODIF.mappingIOTypes.none;
+            ODIF.mappingIOTypes mappingIOType = ODIF.mappingIOTypes.None;
             #region determination if the plugin is not known and should only be able to be mapped to an certain channel type like a joystick axis or button
             // A parent with an instance takes its filter from the first CompatibleTypes attribute
             // on its plugin class, and only when OutputTypes is above zero. Otherwise the filter
@@ -58,11 +58,11 @@ namespace CustomControls_WinX86
             {
                 if ((instanceParent as ODIF.InitialMappingConnector).SourceChannel is ODIF.Button)
                 {
-                    mappingIOType = ODIF.mappingIOTypes.digital;
+                    mappingIOType = ODIF.mappingIOTypes.Bool;
                 }
                 else if ((instanceParent as ODIF.InitialMappingConnector).SourceChannel is ODIF.JoyAxis)
                 {
-                    mappingIOType = ODIF.mappingIOTypes.analog;
+                    mappingIOType = ODIF.mappingIOTypes.Double;
                 }
             }
             #endregion

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using Button = System.Windows.Controls.Button;
 
 namespace CustomControls_WinX86
 {
@@ -40,15 +41,15 @@ namespace CustomControls_WinX86
                         // it has at least one channel in that direction.
                         if (inputDevicesInputChannelsVisible && inputDevicesOutputChannelsVisible)
                         {
-                            results.AddRange(Global.Plugins.Where(p => p.isActive && p.PluginType == PluginTypes.inputDevice).SelectMany(p => p.Devices));
+                            results.AddRange(Global.Plugins.Where(p => p.isActive && p.PluginType == PluginTypes.InputDevice).SelectMany(p => p.Devices));
                         }
                         else if (inputDevicesInputChannelsVisible && !inputDevicesOutputChannelsVisible)
                         {
-                            results.AddRange(Global.Plugins.Where(p => p.isActive && p.PluginType == PluginTypes.inputDevice).SelectMany(p => p.Devices).Where(d => d.Channels.Where(c => c.dataFlowDirection == DataFlowDirection.Input).Count() > 0));
+                            results.AddRange(Global.Plugins.Where(p => p.isActive && p.PluginType == PluginTypes.InputDevice).SelectMany(p => p.Devices).Where(d => d.Channels.Where(c => c.dataFlowDirection == DataFlowDirection.Input).Count() > 0));
                         }
                         else if (!inputDevicesInputChannelsVisible && inputDevicesOutputChannelsVisible)
                         {
-                            results.AddRange(Global.Plugins.Where(p => p.isActive && p.PluginType == PluginTypes.inputDevice).SelectMany(p => p.Devices).Where(d => d.Channels.Where(c => c.dataFlowDirection == DataFlowDirection.Output).Count() > 0));
+                            results.AddRange(Global.Plugins.Where(p => p.isActive && p.PluginType == PluginTypes.InputDevice).SelectMany(p => p.Devices).Where(d => d.Channels.Where(c => c.dataFlowDirection == DataFlowDirection.Output).Count() > 0));
                         }
                         // If neither direction is shown, the outer check fails and an empty list
                         // is returned instead of null, so the ItemsControl binding always gets a
@@ -68,15 +69,15 @@ namespace CustomControls_WinX86
                         // active outputDevice plugins.
                         if (outputDevicesInputChannelsVisible && outputDevicesOutputChannelsVisible)
                         {
-                            results.AddRange(Global.Plugins.Where(p => p.isActive && p.PluginType == PluginTypes.outputDevice).SelectMany(p => p.Devices));
+                            results.AddRange(Global.Plugins.Where(p => p.isActive && p.PluginType == PluginTypes.OutputDevice).SelectMany(p => p.Devices));
                         }
                         else if (outputDevicesInputChannelsVisible && !outputDevicesOutputChannelsVisible)
                         {
-                            results.AddRange(Global.Plugins.Where(p => p.isActive && p.PluginType == PluginTypes.outputDevice).SelectMany(p => p.Devices).Where(d => d.Channels.Where(c => c.dataFlowDirection == DataFlowDirection.Input).Count() > 0));
+                            results.AddRange(Global.Plugins.Where(p => p.isActive && p.PluginType == PluginTypes.OutputDevice).SelectMany(p => p.Devices).Where(d => d.Channels.Where(c => c.dataFlowDirection == DataFlowDirection.Input).Count() > 0));
                         }
                         else if (!outputDevicesInputChannelsVisible && outputDevicesOutputChannelsVisible)
                         {
-                            results.AddRange(Global.Plugins.Where(p => p.isActive && p.PluginType == PluginTypes.outputDevice).SelectMany(p => p.Devices).Where(d => d.Channels.Where(c => c.dataFlowDirection == DataFlowDirection.Output).Count() > 0));
+                            results.AddRange(Global.Plugins.Where(p => p.isActive && p.PluginType == PluginTypes.OutputDevice).SelectMany(p => p.Devices).Where(d => d.Channels.Where(c => c.dataFlowDirection == DataFlowDirection.Output).Count() > 0));
                         }
                         return results;
                     }
@@ -87,13 +88,13 @@ namespace CustomControls_WinX86
         /// Only active output-device plugins whose instance implements DynamicDeviceList are
         /// offered, because PluginAddDevice casts the instance to that interface.
         /// </summary>
-        public AsyncObservableCollection<PluginContainer> AddablePlugins { get { return new AsyncObservableCollection<PluginContainer>(Global.Plugins.Where(p => p.isActive && p.PluginType == PluginTypes.outputDevice && p.Instance is DynamicDeviceList)); } }
+        public AsyncObservableCollection<PluginContainer> AddablePlugins { get { return new AsyncObservableCollection<PluginContainer>(Global.Plugins.Where(p => p.isActive && p.PluginType == PluginTypes.OutputDevice && p.Instance is DynamicDeviceList)); } }
         public AsyncObservableCollection<PluginContainer> MappingPlugins { get {
                 // A new collection is built on every read, so the list only refreshes when
                 // PropertyChanged is raised for MappingPlugins, as the typeFilter setter does.
                 if (mappingPluginsVisible) return new AsyncObservableCollection<PluginContainer>(Global.Plugins.Where(p =>
                 {
-                    if (p.isActive && p.PluginType == PluginTypes.mapping)
+                    if (p.isActive && p.PluginType == PluginTypes.InputModification)
                     {
                         // A plugin with no CompatibleTypes attribute, or one whose InputTypes is
                         // 0, is treated as accepting any input and falls through to the return
@@ -165,7 +166,7 @@ namespace CustomControls_WinX86
         /// This property determines the allowed plugin types in the Mapping Plugin list based on Channel Type
         /// </summary>
         public mappingIOTypes typeFilter { get { return (mappingIOTypes)GetValue(typeFilterProperty); } set { SetValue(typeFilterProperty, value); if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(nameof(MappingPlugins))); } }
-        public static readonly DependencyProperty typeFilterProperty = DependencyProperty.Register("typeFilter", typeof(mappingIOTypes), typeof(MappingMenu), new PropertyMetadata(null));
+        public static readonly DependencyProperty typeFilterProperty = DependencyProperty.Register("typeFilter", typeof(mappingIOTypes), typeof(MappingMenu), new PropertyMetadata(mappingIOTypes.None));
 
         // RESULTS MODIFIERS
         public ChannelVisibility inputDevicesChannelsVisible { get {

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using ODIF;
+using Button = System.Windows.Controls.Button;
 
 namespace CustomControls_WinX86
 {

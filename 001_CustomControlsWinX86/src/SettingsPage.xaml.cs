@@ -3,6 +3,7 @@ using ODIF.Localization;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using Button = System.Windows.Controls.Button;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Collections.Specialized;
@@ -151,7 +152,7 @@ namespace CustomControls_WinX86
                     break;
                 // The caption swaps between the configured "trueValue" and "falseValue" on every
                 // toggle, so both keys must be present in the configuration.
-                case SettingControl.SwitchButton:
+                case SettingControl.Toggle:
                     settingControl = new System.Windows.Controls.Primitives.ToggleButton();
                     (settingControl as System.Windows.Controls.Primitives.ToggleButton).IsChecked = setting.settingValue;
                     (settingControl as System.Windows.Controls.Primitives.ToggleButton).Content = setting.settingValue ? setting.configuration["trueValue"] : setting.configuration["falseValue"];
@@ -162,7 +163,7 @@ namespace CustomControls_WinX86
                     settingControl = new System.Windows.Controls.TextBox();
                     // Text that does not parse as an int leaves the stored value unchanged. For
                     // example, typing "12a" keeps the last valid number.
-                    if (setting.settingType == SettingType.Number)
+                    if (setting.settingType == SettingType.Integer)
                     {
                         (settingControl as System.Windows.Controls.TextBox).Text = setting.settingValue.ToString();
                         (settingControl as System.Windows.Controls.TextBox).TextChanged += delegate (object s, TextChangedEventArgs e) { int result; if (int.TryParse((settingControl as System.Windows.Controls.TextBox).Text, out result)) { setting.settingValue = result; } };
@@ -179,7 +180,7 @@ namespace CustomControls_WinX86
                     }
                     (settingControl as System.Windows.Controls.TextBox).Width = 200;
                     break;
-                case SettingControl.Combobox:
+                case SettingControl.Dropdown:
                     settingControl = new System.Windows.Controls.ComboBox();
                     (settingControl as System.Windows.Controls.ComboBox).ItemsSource = (setting.configuration["options"]);
                     (settingControl as System.Windows.Controls.ComboBox).SelectedItem = (setting.settingValue);
@@ -212,7 +213,7 @@ namespace CustomControls_WinX86
                 // state and description are applied. Any other matrix type falls through and shows
                 // only the name.
                 case SettingControl.Matrix:
-                    if (setting.settingType == SettingType.Boolean)
+                    if (setting.settingType == SettingType.Bool)
                     {
                         horizontalStackPanel.Children.Clear();
 
@@ -241,7 +242,7 @@ namespace CustomControls_WinX86
             }
             // The description goes under the row inside a vertical panel. The enabled state is set
             // on the outer panel so that it applies to the row and the description together.
-            if (setting.descriptionVisibility == DescriptionVisibility.Visible && !String.IsNullOrWhiteSpace(setting.description))
+            if (setting.descriptionVisibility == DescriptionVisibility.SubText && !String.IsNullOrWhiteSpace(setting.description))
             {
 
                 System.Windows.Controls.StackPanel verticalStackPanel = new System.Windows.Controls.StackPanel() { Orientation = System.Windows.Controls.Orientation.Vertical, Children = { horizontalStackPanel } };

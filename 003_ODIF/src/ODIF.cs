@@ -92,7 +92,8 @@ namespace ODIF
 
         Custom,
         Numeric,
-        InputChannelSelector
+        InputChannelSelector,
+        Matrix
     }
     public enum SettingType
     {
