@@ -11,6 +11,7 @@ using System.Threading;
 using ODIF;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Localization = ODIF.Localization;
 
 namespace DorbeZa
 {

@@ -2,6 +2,7 @@ namespace DorbeZa {
     using DorbeZa.Pages;
     using Microsoft.Win32;
     using ODIF;
+    using Trace = ODIF.Trace;
     using System;
     using System.Collections.Generic;
     using System.Collections.Specialized;
@@ -113,6 +114,7 @@ namespace DorbeZa {
             PresentationSource pSource = PresentationSource.FromVisual(this);
             HwndSource hwndSource = pSource as HwndSource;
             hwndSource.AddHook(new HwndSourceHook(WndProc));
+            UsbNotification.RegisterHIDDeviceNotification(hwndSource.Handle);
         }
 
         /// <summary>
@@ -185,6 +187,12 @@ namespace DorbeZa {
                         }
                     }
                     break;
+                case UsbNotification.WmDevicechange:
+                    // A HID device arrived or was removed: refresh the device list.
+                    if (wParam.ToInt32() == UsbNotification.DbtDevicearrival || wParam.ToInt32() == UsbNotification.DbtDeviceremovecomplete) {
+                        Global.callDeviceStateChanged(this, EventArgs.Empty);
+                    }
+                    break;
             }
             return IntPtr.Zero;
         }
@@ -237,7 +245,7 @@ namespace DorbeZa {
                 UpgradeAccountMenu.Visibility = Visibility.Collapsed;
 
             // The banner is only ever hidden here; UAC_LoggedOut shows it again.
-            if(UAC.HighestUserLevel() >= UserLevel.Patreon1)
+            if(UAC.HighestUserLevel() >= UserLevel.Premium)
                 BannerContainer.Visibility = Visibility.Collapsed;
         }
 
@@ -248,7 +256,7 @@ namespace DorbeZa {
         /// <param name="sender">Represents the object that has called the method.</param>
         /// <param name="e">Represents the Group of settings the method is being asked to edit.</param>
         private void Global_EditSettingsCalled(object sender, EditSettingsEventArgs e) {
-            Global.NavigateMainPage(new CustomControls_WinX86.SettingPage2(e.settingGroup));
+            Global.NavigateMainPage(new CustomControls_WinX86.SettingsPage(e.settingGroup));
         }
 
         /// <summary>
@@ -288,7 +296,7 @@ namespace DorbeZa {
         }
 
         private void DorbeZa_Closing(object sender, CancelEventArgs e) {
-
+            UsbNotification.UnregisterUsbDeviceNotification();
         }
 
         private void Button_Click(object sender, RoutedEventArgs e) {

@@ -38,6 +38,11 @@ namespace DorbeZa
             LogPage.Icon = new BitmapImage(new System.Uri("pack://application:,,,/DorbeZa;component/Resources/Log.png"));
             Global.Toolbar.Add(LogPage);
 
+            ApplicationMenuItem AnnouncementsPage = new ApplicationMenuItem("Announcements", "");
+            AnnouncementsPage.Clicked += (s, ev) => Global.NavigateMainPage(new Pages.Announcements());
+            AnnouncementsPage.Icon = new BitmapImage(new System.Uri("pack://application:,,,/DorbeZa;component/Resources/Announcements.png"));
+            Global.Toolbar.Add(AnnouncementsPage);
+
             var FileMenu = new ApplicationMenuItem("File", "");
             ApplicationMenuItem File_Exit = new ApplicationMenuItem("Exit", "");
             File_Exit.Clicked += (se, ev) =>

@@ -11,6 +11,10 @@ namespace DorbeZa
             FileSystemWatcher watcher = new FileSystemWatcher();
             watcher.Path = Global.PluginsDirectory;
             watcher.Filter = "*.*";
+            // Plugins lie in subfolders of the plugin folder.
+            watcher.IncludeSubdirectories = true;
+            watcher.Changed += OnChanged;
+            watcher.EnableRaisingEvents = true;
         }
 
         private void OnChanged(object sender, FileSystemEventArgs e)

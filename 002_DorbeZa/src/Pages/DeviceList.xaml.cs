@@ -15,7 +15,7 @@ namespace DorbeZa.Pages
             InitializeComponent();
             // ToList fixes which devices are listed, but Select is lazy, so each time the list is
             // enumerated it builds new wrapper objects.
-            InputDeviceListBox.ItemsSource = Global.Plugins.Where(p => p.PluginType == PluginTypes.BusDevice).Where(p => p.isActive).SelectMany(ds => ds.Devices).ToList().Select(x => new DeviceWithMenuItemWrapper(x));
+            InputDeviceListBox.ItemsSource = Global.Plugins.Where(p => p.PluginType == PluginTypes.InputDevice).Where(p => p.isActive).SelectMany(ds => ds.Devices).ToList().Select(x => new DeviceWithMenuItemWrapper(x));
             OutputDeviceListBox.ItemsSource = Global.Plugins.Where(p => p.PluginType == PluginTypes.OutputDevice).Where(p => p.isActive).SelectMany(ds => ds.Devices).ToList().Select(x => new DeviceWithMenuItemWrapper(x));
             // Both events run the same refresh; the page never unsubscribes, so these static
             // events keep it alive after it leaves.
@@ -30,7 +30,7 @@ namespace DorbeZa.Pages
             // thread and runs this method again there.
             if (InputDeviceListBox.Dispatcher.CheckAccess())
             {
-                InputDeviceListBox.ItemsSource = Global.Plugins.Where(p => p.PluginType == PluginTypes.BusDevice).Where(p => p.isActive).SelectMany(ds => ds.Devices).ToList().Select(x => new DeviceWithMenuItemWrapper(x));
+                InputDeviceListBox.ItemsSource = Global.Plugins.Where(p => p.PluginType == PluginTypes.InputDevice).Where(p => p.isActive).SelectMany(ds => ds.Devices).ToList().Select(x => new DeviceWithMenuItemWrapper(x));
                 OutputDeviceListBox.ItemsSource = Global.Plugins.Where(p => p.PluginType == PluginTypes.OutputDevice).Where(p => p.isActive).SelectMany(ds => ds.Devices).ToList().Select(x => new DeviceWithMenuItemWrapper(x));
             }
             else

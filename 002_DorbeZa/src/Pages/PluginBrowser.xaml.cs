@@ -1,6 +1,7 @@
 namespace DorbeZa.Pages
 {
 	using ODIF;
+	using Button = System.Windows.Controls.Button;
 	using System;
 	using System.ComponentModel;
 	using System.Diagnostics;

@@ -3,6 +3,7 @@ using ODIF.Localization;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using Button = System.Windows.Controls.Button;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Media;
@@ -191,7 +192,7 @@ namespace DorbeZa.Settings
             // control does not write the value back.
             switch (setting.settingControl)
             {
-                case SettingControl.toggleSlider:
+                case SettingControl.Checkbox:
                     settingControl = new CheckBox();
                     (settingControl as CheckBox).IsChecked = (bool?)setting.settingValue;
                     (settingControl as CheckBox).Unchecked += delegate (object s, RoutedEventArgs e)
@@ -205,7 +206,7 @@ namespace DorbeZa.Settings
                         setting.settingValue = (settingControl as CheckBox).IsChecked;
                     };
                     break;
-                case SettingControl.toggleButton:
+                case SettingControl.Toggle:
                     // The caption comes from the trueValue and falseValue configuration entries
                     // and is reset after each change.
                     settingControl = new ToggleButton();
@@ -222,7 +223,7 @@ namespace DorbeZa.Settings
                         (settingControl as ToggleButton).Content = setting.settingValue ? setting.configuration["trueValue"] : setting.configuration["falseValue"];
                     };
                     break;
-                case SettingControl.textBox:
+                case SettingControl.Textbox:
                     settingControl = new TextBox();
                     (settingControl as TextBox).Text = setting.settingValue;
                     (settingControl as TextBox).TextChanged += delegate (object s, TextChangedEventArgs e)
@@ -232,7 +233,7 @@ namespace DorbeZa.Settings
                     };
                     (settingControl as TextBox).Width = 200;
                     break;
-                case SettingControl.comboBox:
+                case SettingControl.Dropdown:
                     settingControl = new ComboBox();
                     (settingControl as ComboBox).ItemsSource = setting.configuration["options"];
                     (settingControl as ComboBox).SelectedItem = setting.settingValue;
@@ -241,7 +242,7 @@ namespace DorbeZa.Settings
                         setting.settingValue = (settingControl as ComboBox).SelectedItem;
                     };
                     break;
-                case SettingControl.slider:
+                case SettingControl.Slider:
                     settingControl = new Slider();
                     (settingControl as Slider).Value = setting.settingValue;
                     (settingControl as Slider).Minimum = setting.configuration["lowVal"];
@@ -261,7 +262,7 @@ namespace DorbeZa.Settings
                         setting.settingValue = (settingControl as Slider).Value;
                     };
                     break;
-                case SettingControl.button:
+                case SettingControl.Button:
                     // The name moves onto the button. The empty label stays so the button lines up
                     // with the other controls.
                     SettingLabel.Text = null;
@@ -278,7 +279,7 @@ namespace DorbeZa.Settings
             if (settingControl != null) settingStackPanel.Children.Add(settingControl);
 
             //Setting the description under the control
-            if (setting.descriptionVisibility == DescriptionVisibility.underControl && !String.IsNullOrWhiteSpace(setting.description))
+            if (setting.descriptionVisibility == DescriptionVisibility.SubText && !String.IsNullOrWhiteSpace(setting.description))
             {
                 // The row and its description are wrapped together so the enabled state below also
                 // greys out the description.
