@@ -84,5 +84,15 @@ namespace DorbeZa.Tests
             Assert.Equal(new[] { "TestOut.outOut1.outX" }, saved.Mappings);
             Assert.Equal(new[] { "TestOut.outOut1.outY" }, saved.Connectors.Single().Mappings);
         }
+
+        [Fact]
+        public void APluginIsSavedByItsClassNameAndReadBackToItsContainer()
+        {
+            start();
+            PluginContainer invert = Global.Plugins.Single(p => p.PluginClassType == typeof(InvertPlugin));
+            string json = Newtonsoft.Json.JsonConvert.SerializeObject(invert);
+            Assert.Equal("\"DorbeZa.Tests.InvertPlugin\"", json);
+            Assert.Same(invert, Newtonsoft.Json.JsonConvert.DeserializeObject<PluginContainer>(json));
+        }
     }
 }

@@ -37,9 +37,10 @@ namespace DorbeZa.Tests
             Assert.Equal(new[] { "Pad 1", "Pad 2" }, pad.Devices.Select(d => d.DeviceName));
             Assert.False(container<TestOutPlugin>().isActive);
 
+            Assert.Equal(2, Global.ConnectedDevices.Count);
             pad.isActive = false;
             Assert.Null(pad.Instance);
-            Assert.Empty(pad.Devices);
+            Assert.Empty(Global.ConnectedDevices);
         }
 
         [Fact]

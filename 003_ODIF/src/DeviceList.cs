@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using ODIF.Extensions;
 
@@ -64,7 +65,7 @@ namespace ODIF
                 // The hash table is rebuilt after every add so the new device becomes reachable by
                 // hash.
                 Hash.BuildHash();
-                callDeviceListChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Add, device));
+                callDeviceListChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, device));
 
                 // Raised inside the lock, so a handler that adds or removes on another thread
                 // would wait until it returns.
@@ -88,7 +89,7 @@ namespace ODIF
 
                 // Unlike Add, removal neither touches the parent store nor rebuilds the hash.
                 _devices.Remove(device);
-                callDeviceListChanged(new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Remove, device));
+                callDeviceListChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, device));
                 DeviceRemoved?.Invoke(this, new DeviceEventArgs { Device = device, DevicePlugin = this._parentPlugin });
             }
         }
@@ -97,7 +98,7 @@ namespace ODIF
         /// Tells the application of the change, as an output list change for an output device
         /// plugin and as an input list change otherwise.
         /// </summary>
-        private void callDeviceListChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        private void callDeviceListChanged(NotifyCollectionChangedEventArgs e)
         {
             if (_parentPlugin is OutputDevicePlugin)
                 Global.CallOutputDeviceListChanged(this, e);
