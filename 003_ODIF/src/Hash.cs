@@ -16,12 +16,13 @@ namespace ODIF
                 Global.InverseHashes.Clear();
                 foreach (PluginContainer p in Global.Plugins.ToList())
                 {
-                    add(p.PluginSafeName, p);
+                    string pluginPath = p.PluginSafeName;
+                    add(pluginPath, p);
                     if (!p.isActive || !(p.Instance is DevicePlugin))
                         continue;
                     foreach (Device d in p.Devices)
                     {
-                        string devicePath = p.PluginSafeName + "." + d.DeviceSafeName();
+                        string devicePath = pluginPath + "." + d.DeviceSafeName();
                         add(devicePath, d);
                         foreach (DeviceChannel c in d.Channels)
                             add(devicePath + "." + c.safeName(), c);

@@ -70,9 +70,7 @@ namespace ODIF
     {
         public object ResolveReference(object context, string reference)
         {
-            if (Global.Hashes.ContainsKey(reference))
-                return Global.Hashes[reference];
-            return new DormantDeviceChannel(reference);
+            return Global.Hashes.GetOrNull(reference) ?? new DormantDeviceChannel(reference);
         }
 
         public string GetReference(object context, object value)
