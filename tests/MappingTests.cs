@@ -42,6 +42,7 @@ namespace DorbeZa.Tests
             Assert.False(source.IsInUse);
             Global.Mappings.Add(mapping);
             Assert.True(source.IsInUse);
+            Assert.True(channel("TestOut.outOut1.outY").IsInUse);
 
             source.Value = true;
             Assert.True(channel("TestOut.outOut1.outX").Value);
@@ -52,6 +53,9 @@ namespace DorbeZa.Tests
 
             Global.Mappings.Remove(mapping);
             Assert.False(source.IsInUse);
+            Assert.False(channel("TestOut.outOut1.outY").IsInUse);
+            source.Value = true;
+            Assert.False(channel("TestOut.outOut1.outX").Value);
         }
 
         [Fact]
@@ -59,7 +63,9 @@ namespace DorbeZa.Tests
         {
             start();
             Global.Mappings.Add(MappingExtensions.CreateMapping("TestPad.inPad1.inA", "TestOut.outOut1.outX"));
-            Global.Mappings.Add(MappingExtensions.CreateMapping("TestPad.inPad1.inA", "TestOut.outOut1.outY"));
+            InitialMappingConnector duplicate = MappingExtensions.CreateMapping("TestPad.inPad1.inA", "TestOut.outOut1.outY");
+            duplicate.Connectors.Add(new MappingConnector());
+            Global.Mappings.Add(duplicate);
             Global.Mappings.Add(MappingExtensions.CreateMapping("TestPad.inPad1.inA", "TestOut.outOut1.outX"));
             Global.Mappings.Add(MappingExtensions.CreateMapping("No.such.path", "TestOut.outOut1.outX"));
 
@@ -69,6 +75,8 @@ namespace DorbeZa.Tests
             Assert.Same(channel("TestPad.inPad1.inA"), merged.SourceChannel);
             Assert.Equal(new[] { "TestOut.outOut1.outX", "TestOut.outOut1.outY" }, merged.Mappings.Select(c => c.referenceHandle));
             Assert.False(merged.toBasicMapping().DestinationChannel != null);
+            Assert.Empty(duplicate.Connectors);
+            Assert.Single(merged.Connectors);
         }
 
         [Fact]

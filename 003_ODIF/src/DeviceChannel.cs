@@ -198,8 +198,8 @@ namespace ODIF
                 return;
             }
 
-            // Second pass: the channel is in use if it appears directly in any mapping's Mappings
-            // list.
+            // Second pass: the channel is in use if it appears in any mapping's Mappings list or
+            // in that of a nested connector.
             foreach (var i in Global.Mappings)
                     {
                         if (recursiveMappingCheck(i) > 0)
@@ -218,8 +218,8 @@ namespace ODIF
         /// <returns></returns>
         private int recursiveMappingCheck(MappingConnector mapping)
         {
-            // Looks one level down only, counting direct entries equal to this channel.
-            return mapping.Mappings.Where(m => m == this).Count();
+            // Counts entries equal to this channel, at this level and in every nested connector.
+            return mapping.Mappings.Where(m => m == this).Count() + mapping.Connectors.Sum(c => recursiveMappingCheck(c));
         }
         #endregion
 

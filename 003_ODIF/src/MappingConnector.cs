@@ -56,7 +56,7 @@ namespace ODIF
 
     /// <summary>
     /// The first connector of a mapping: sends its source channel's value through whenever it
-    /// changes.
+    /// changes, while the connector is in Global.Mappings.
     /// </summary>
     public class InitialMappingConnector : MappingConnector
     {
@@ -69,7 +69,7 @@ namespace ODIF
         public InitialMappingConnector(DeviceChannel source)
         {
             SourceChannel = source;
-            SourceChannel.PropertyChanged += (s, e) => { if (e.PropertyName == "Value") SetValue(SourceChannel.Value); };
+            SourceChannel.PropertyChanged += (s, e) => { if (e.PropertyName == "Value" && Global.Mappings.Contains(this)) SetValue(SourceChannel.Value); };
         }
     }
 

@@ -166,7 +166,7 @@ namespace ODIF
                     {
                         matchingConnector.Connectors.Add(connector);
                     }
-                    connector.Connectors.Remove(connector);
+                    iConnector.Connectors.Remove(connector);
                 }
                 // After its links move to the surviving entry, the duplicate is removed.
                 Global.Mappings.Remove(iConnector);
