@@ -149,7 +149,9 @@ namespace ODIF
                                             }
                                             );
 
-            // WriteAllText needs the data directory to already exist; nothing here creates it.
+            // WriteAllText needs the data directory to exist, so it is created on first start.
+            if (!Directory.Exists(Global.DataDirectory))
+                Directory.CreateDirectory(Global.DataDirectory);
             File.WriteAllText(Path.Combine(Global.DataDirectory, "crash.log"), json);
 
         }

@@ -17,9 +17,11 @@ namespace DorbeZa.Pages
             // enumerated it builds new wrapper objects.
             InputDeviceListBox.ItemsSource = Global.Plugins.Where(p => p.PluginType == PluginTypes.InputDevice).Where(p => p.isActive).SelectMany(ds => ds.Devices).ToList().Select(x => new DeviceWithMenuItemWrapper(x));
             OutputDeviceListBox.ItemsSource = Global.Plugins.Where(p => p.PluginType == PluginTypes.OutputDevice).Where(p => p.isActive).SelectMany(ds => ds.Devices).ToList().Select(x => new DeviceWithMenuItemWrapper(x));
-            // Both events run the same refresh; the page never unsubscribes, so these static
+            // All four events run the same refresh; the page never unsubscribes, so these static
             // events keep it alive after it leaves.
             Global.InputDeviceListChanged += Global_DeviceStateChanged;
+            Global.OutputDeviceListChanged += Global_DeviceStateChanged;
+            Global.DeviceStateChanged += Global_DeviceStateChanged;
             Global.PluginInitilized += Global_DeviceStateChanged;
 
         }
