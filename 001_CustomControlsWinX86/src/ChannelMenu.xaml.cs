@@ -86,5 +86,16 @@ namespace CustomControls_WinX86
             selectedChannel = sender as DeviceChannel;
 
         }
+
+        /// <summary>
+        /// The markup compiler hooks no event of this assembly's controls in a template, so each
+        /// box's Click is hooked here when the border around it loads.
+        /// </summary>
+        private void ChannelBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            ChannelBox box = (sender as Border).Child as ChannelBox;
+            box.Click -= ChannelBox_Click;
+            box.Click += ChannelBox_Click;
+        }
     }
 }

@@ -103,6 +103,16 @@ namespace CustomControls_WinX86
         }
 
         /// <summary>
+        /// A channel's menu item passes its channel on; the click is handled so that the plugin
+        /// items it bubbles through don't take it too.
+        /// </summary>
+        private void ChannelItem_Click(object sender, RoutedEventArgs e)
+        {
+            e.Handled = true;
+            ChannelClicked((sender as MenuItem).DataContext, e);
+        }
+
+        /// <summary>
         /// Only output-device plugins change the selection. Clicks on input or modification
         /// plugins, or on items whose DataContext is not a plugin, do nothing.
         /// </summary>

@@ -115,5 +115,23 @@ namespace CustomControls_WinX86
                 mappingConnector.Connectors.Remove(sender as ODIF.MappingConnector);
             }
         }
+
+        /// <summary>
+        /// The markup compiler hooks no event of this assembly's controls in a template, so each
+        /// item's Remove is hooked here when the border around it loads.
+        /// </summary>
+        private void ChannelBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            ChannelBox box = (sender as Border).Child as ChannelBox;
+            box.Remove -= ChannelBox_Remove;
+            box.Remove += ChannelBox_Remove;
+        }
+
+        private void MappingConnector_Loaded(object sender, RoutedEventArgs e)
+        {
+            MappingConnector connector = (sender as Border).Child as MappingConnector;
+            connector.Remove -= MappingConnector_Remove;
+            connector.Remove += MappingConnector_Remove;
+        }
     }
 }

@@ -204,7 +204,7 @@ namespace CustomControls_WinX86
                     if ((setting.configuration.ContainsKey("interval")))
                     {
                         (settingControl as System.Windows.Controls.Slider).TickFrequency = setting.configuration["interval"];
-                        (settingControl as System.Windows.Controls.Slider).AutoToolTipPrecision = (int)Math.Ceiling(setting.configuration["interval"]);
+                        (settingControl as System.Windows.Controls.Slider).AutoToolTipPrecision = (int)Math.Ceiling(Convert.ToDouble(setting.configuration["interval"]));
                     }
                     (settingControl as System.Windows.Controls.Slider).ValueChanged += delegate (object s, RoutedPropertyChangedEventArgs<double> e) { setting.settingValue = (settingControl as System.Windows.Controls.Slider).Value; };
                     break;
