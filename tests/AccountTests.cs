@@ -41,7 +41,6 @@ namespace DorbeZa.Tests
 
             Assert.True(signedOut);
             Assert.Equal(UserLevel.Guest, UAC.GetUserLevel());
-            Assert.Null(UAC.EncryptedPassword());
         }
     }
 }

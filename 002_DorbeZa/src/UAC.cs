@@ -32,7 +32,7 @@ namespace DorbeZa
             {
                 using (WebClient wb = new WebClient())
                 {
-                    string url = "https://device-remap.example/CloudInterface/core.php";
+                    string url = Global.ServerUrl("https://device-remap.example/CloudInterface/core.php");
                     NameValueCollection values = new NameValueCollection
                     {
                         { "function", "login" },
@@ -55,7 +55,7 @@ namespace DorbeZa
                         userLevel |= UserLevel.Elite;
                     if (loginResponse.userInfo.groups.ContainsKey("8"))
                         userLevel |= UserLevel.Dev;
-                    HashGroup = Crypto.EncryptStringAES("Premium", password);
+                    HashGroup = Crypto.EncryptStringAES(UAC.HighestUserLevel().ToString(), password);
                     Username = username;
                     Password = password;
                     return retVal;

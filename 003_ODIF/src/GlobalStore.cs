@@ -163,6 +163,8 @@ namespace ODIF
             Setting new3 = new Setting("Format settings files for readibility", "Uses indents and linebreaks to make the settings files more human readable at the expense of larger file sizes.", SettingControl.Checkbox, SettingType.Bool, false, true, true);
             new3.descriptionVisibility = DescriptionVisibility.SubText;
             advancedSettings.settings.Add(new3);
+            Setting serverAddress = new Setting("Server address", "Where the program asks for plugins, updates, login and announcements; empty for the fixed hosts.", SettingControl.TextField, SettingType.Text, "", true, true);
+            advancedSettings.settings.Add(serverAddress);
             SettingGroup startupSettings = new SettingGroup("Startup settings", "");
             main.groups.Add(startupSettings);
             SettingGroup uiSettings = new SettingGroup("UI settings", "");

@@ -102,6 +102,16 @@ namespace ODIF
         public static SettingGroup Settings { get => Store.Settings; }
 
         /// <summary>
+        /// The address for a request the program makes itself: with "Advanced settings" >
+        /// "Server address" set, the same path and query on that server instead of the fixed host.
+        /// </summary>
+        public static string ServerUrl(string url)
+        {
+            string server = Settings.getSetting("Advanced settings", "Server address");
+            return string.IsNullOrWhiteSpace(server) ? url : server.TrimEnd('/') + new Uri(url).PathAndQuery;
+        }
+
+        /// <summary>
         /// Reference to the GlobalStore.Hashes R/O Dictionary of all hashable devices available.
         /// </summary>
         public static Dictionary<string, dynamic> Hashes { get => Store.Hashes; }

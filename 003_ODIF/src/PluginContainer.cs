@@ -513,7 +513,7 @@ namespace ODIF
             {
                 using (WebClient client = new WebClient())
                 {                    
-                    JsonConvert.PopulateObject(client.DownloadString("http://downloads.example/CloudInterface/core.php?function=dlFile&id=" + _PluginServerID), _PluginServerInfo);
+                    JsonConvert.PopulateObject(client.DownloadString(Global.ServerUrl("http://downloads.example/CloudInterface/core.php?function=dlFile&id=" + _PluginServerID)), _PluginServerInfo);
                 }
             }
             catch

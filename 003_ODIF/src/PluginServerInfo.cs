@@ -193,7 +193,7 @@ namespace ODIF
             {
                 using (WebClient client = new WebClient())
                 {
-                    JsonConvert.PopulateObject(client.DownloadString("http://downloads.example/CloudInterface/core.php?function=versionCheck&id=" + this.file_id), this);
+                    JsonConvert.PopulateObject(client.DownloadString(Global.ServerUrl("http://downloads.example/CloudInterface/core.php?function=versionCheck&id=" + this.file_id)), this);
                 }
 
                 if (this.PluginServerInfoReceived != null)

@@ -22,7 +22,7 @@ namespace DorbeZa.Pages
             // the constructor.
             using (var client = new WebClient())
             {
-                var json = client.DownloadString(@"http://portal.example/ds4wCore.php?function=Announcements");
+                var json = client.DownloadString(ODIF.Global.ServerUrl(@"http://portal.example/ds4wCore.php?function=Announcements"));
                 // Fields in the reply that have no matching property are skipped; properties
                 // missing from the reply stay null.
                 var obj = JsonConvert.DeserializeObject<ICollection<AnnouncementData>>(json);

@@ -19,7 +19,7 @@ namespace DorbeZa.Pages
             DLCategory cat = new DLCategory();
             using (WebClient client = new WebClient())
             {
-                Newtonsoft.Json.JsonConvert.PopulateObject(client.DownloadString("https://cloud.example/IM_CloudInterface/core.php?function=dlCat&id=6"), cat);
+                Newtonsoft.Json.JsonConvert.PopulateObject(client.DownloadString(Global.ServerUrl("https://cloud.example/IM_CloudInterface/core.php?function=dlCat&id=6")), cat);
             }
             catBrowserTree.Items.Add((object)cat);
 		}
@@ -63,7 +63,7 @@ namespace DorbeZa.Pages
             ODIF.DLCategory cat = e.NewValue as ODIF.DLCategory;
             using (WebClient client = new WebClient())
             {
-                cat = Newtonsoft.Json.JsonConvert.DeserializeObject<DLCategory>(client.DownloadString("https://cloud.example/IM_CloudInterface/core.php?function=dlCat&id=" + cat.id));
+                cat = Newtonsoft.Json.JsonConvert.DeserializeObject<DLCategory>(client.DownloadString(Global.ServerUrl("https://cloud.example/IM_CloudInterface/core.php?function=dlCat&id=" + cat.id)));
             }
             pluginBrowserList.ItemsSource = cat.files;
         }
