@@ -135,7 +135,7 @@ namespace CustomControls_WinX86
             horizontalStackPanel.Orientation = System.Windows.Controls.Orientation.Horizontal;
 
             TextBlock controlNameText = new TextBlock();
-            controlNameText.Text = LocalizedStrings.Retreive(setting.name);
+            controlNameText.Text = setting.localizedName;
             controlNameText.Width = 200;
             controlNameText.VerticalAlignment = System.Windows.VerticalAlignment.Top;
 
@@ -229,7 +229,7 @@ namespace CustomControls_WinX86
                     controlNameText.Text = null;
 
                     settingControl = new Button();
-                    (settingControl as Button).Content = LocalizedStrings.Retreive(setting.name);
+                    (settingControl as Button).Content = setting.localizedName;
                     (settingControl as Button).Click += delegate (object s, RoutedEventArgs e) { setting.settingValue.Invoke(); };
                     break;
             }
@@ -252,7 +252,7 @@ namespace CustomControls_WinX86
                 // The description text is drawn in an opaque mid grey (100, 100, 100) so it stands
                 // apart from the setting name.
                 controlDescription.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(255, 100, 100, 100));
-                controlDescription.Text = LocalizedStrings.Retreive(setting.description);
+                controlDescription.Text = setting.localizedDescription;
                 controlDescription.Margin = new Thickness(10, 0, 0, 0);
                 controlDescription.TextWrapping = TextWrapping.Wrap;
 
