@@ -105,20 +105,31 @@ namespace CloudServer
 
         private JsonNode Category(string id, string host)
         {
-            JsonNode category = Find(Read("categories.json"), "id", id)?.DeepClone();
-            if (category == null)
-                return null;
-            category["files"] = new JsonArray(Read("files.json").Where(f => f["cat_id"]?.ToString() == id).Select(f => FileInfo(f["file_id"].ToString(), host)).ToArray());
-            category["children"] = new JsonArray(Read("categories.json").Where(c => c["parent_id"]?.ToString() == id).Select(c => Category(c["id"].ToString(), host)).ToArray());
-            return category;
+            JsonArray categories = Read("categories.json");
+            JsonNode category = Find(categories, "id", id);
+            return category == null ? null : WithContents(category, categories, Read("files.json"), host);
+        }
+
+        private static JsonNode WithContents(JsonNode category, JsonArray categories, JsonArray files, string host)
+        {
+            string id = category["id"].ToString();
+            JsonNode copy = category.DeepClone();
+            copy["files"] = new JsonArray(files.Where(f => f["cat_id"]?.ToString() == id).Select(f => WithFileUrl(f, host)).ToArray());
+            copy["children"] = new JsonArray(categories.Where(c => c["parent_id"]?.ToString() == id).Select(c => WithContents(c, categories, files, host)).ToArray());
+            return copy;
         }
 
         private JsonNode FileInfo(string id, string host)
         {
-            JsonNode file = Find(Read("files.json"), "file_id", id)?.DeepClone();
-            if (file != null)
-                file["fileURL"] = host + "/packages/" + Uri.EscapeDataString(file["url_download"].ToString());
-            return file;
+            JsonNode file = Find(Read("files.json"), "file_id", id);
+            return file == null ? null : WithFileUrl(file, host);
+        }
+
+        private static JsonNode WithFileUrl(JsonNode file, string host)
+        {
+            JsonNode copy = file.DeepClone();
+            copy["fileURL"] = host + "/packages/" + Uri.EscapeDataString(file["url_download"].ToString());
+            return copy;
         }
 
         private JsonNode Login(string username, string password)
