@@ -71,18 +71,51 @@ namespace CustomControls_WinX86
         {
             InitializeComponent();
             OuterSP.Background = (BackgroundColor);
-            // Runs for Channel changes made after construction, such as through a binding: it
-            // recolours the box and subscribes to the new channel so later mapping errors recolour
-            // it too.
-            DependencyPropertyDescriptor.FromProperty(ChannelProperty, typeof(ChannelBox)).AddValueChanged(this, (sender, args) =>
-            {
-                OuterSP.Background = (BackgroundColor);
-                if (Channel != null)
-                {
-                    Channel.PropertyChanged += Channel_PropertyChanged;
-                }
+            // Runs for Channel changes made after construction, such as through a binding.
+            DependencyPropertyDescriptor.FromProperty(ChannelProperty, typeof(ChannelBox)).AddValueChanged(this, Channel_ValueChanged);
+            Loaded += ChannelBox_Loaded;
+            Unloaded += ChannelBox_Unloaded;
+        }
 
-            });
+        private DeviceChannel subscribedChannel;
+
+        /// <summary>
+        /// Recolours the box and moves its subscription from the previous channel to the new one,
+        /// so later mapping errors recolour it too.
+        /// </summary>
+        private void Channel_ValueChanged(object sender, EventArgs args)
+        {
+            OuterSP.Background = (BackgroundColor);
+            if (subscribedChannel != null)
+            {
+                subscribedChannel.PropertyChanged -= Channel_PropertyChanged;
+            }
+            subscribedChannel = Channel;
+            if (Channel != null)
+            {
+                Channel.PropertyChanged += Channel_PropertyChanged;
+            }
+        }
+
+        /// <summary>
+        /// An unloaded box lets go of its channel and of the value-changed hook, which would
+        /// otherwise keep it alive; loading takes both up again.
+        /// </summary>
+        private void ChannelBox_Unloaded(object sender, RoutedEventArgs e)
+        {
+            DependencyPropertyDescriptor.FromProperty(ChannelProperty, typeof(ChannelBox)).RemoveValueChanged(this, Channel_ValueChanged);
+            if (subscribedChannel != null)
+            {
+                subscribedChannel.PropertyChanged -= Channel_PropertyChanged;
+            }
+            subscribedChannel = null;
+        }
+
+        private void ChannelBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            DependencyPropertyDescriptor.FromProperty(ChannelProperty, typeof(ChannelBox)).RemoveValueChanged(this, Channel_ValueChanged);
+            DependencyPropertyDescriptor.FromProperty(ChannelProperty, typeof(ChannelBox)).AddValueChanged(this, Channel_ValueChanged);
+            Channel_ValueChanged(this, EventArgs.Empty);
         }
 
         private void Channel_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -105,19 +138,11 @@ namespace CustomControls_WinX86
             this.Channel = channel;
             OuterSP.Background = (BackgroundColor);
 
-            DependencyPropertyDescriptor.FromProperty(ChannelProperty, typeof(ChannelBox)).AddValueChanged(this, (sender, args) =>
-            {
-                OuterSP.Background = (BackgroundColor);
-                if (Channel != null)
-                {
-                    Channel.PropertyChanged += Channel_PropertyChanged;
-                }
-            });
+            DependencyPropertyDescriptor.FromProperty(ChannelProperty, typeof(ChannelBox)).AddValueChanged(this, Channel_ValueChanged);
+            Loaded += ChannelBox_Loaded;
+            Unloaded += ChannelBox_Unloaded;
 
-            if (Channel != null)
-            {
-                Channel.PropertyChanged += Channel_PropertyChanged;
-            }
+            Channel_ValueChanged(this, EventArgs.Empty);
         }
 
         private void Grid_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -15,10 +15,13 @@ namespace CustomControls_WinX86
         /// <summary>
         /// values[0] must be the parent ODIF.MappingConnector. Every other value becomes an item,
         /// and an IEnumerable is wrapped in a CollectionContainer so its items appear one by one
-        /// rather than as a single entry.
+        /// rather than as a single entry. Until values[0] resolves to a connector the binding has
+        /// no value.
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
+            if (!(values.First() is ODIF.MappingConnector))
+                return DependencyProperty.UnsetValue;
             object instanceParent = new object();
             CompositeCollection outputCompositedCollection = new CompositeCollection();
 

@@ -121,19 +121,19 @@ namespace CustomControls_WinX86
         /// <summary>
         /// This property must be set to true if input devices are required as input to the Mapping Menu
         /// </summary>
-        public bool inputDevicesVisible { get { return (bool)GetValue(inputDevicesVisibleProperty); } set { SetValue(inputDevicesVisibleProperty, value); } }
+        public bool inputDevicesVisible { get { return (bool)GetValue(inputDevicesVisibleProperty); } set { SetValue(inputDevicesVisibleProperty, value); if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(nameof(InputDevices))); } }
         public static readonly DependencyProperty inputDevicesVisibleProperty = DependencyProperty.Register("inputDevicesVisible", typeof(bool), typeof(MappingMenu), new PropertyMetadata(true));
 
         /// <summary>
         /// This property must be set to true if output devices are required as input to the Mapping Menu
         /// </summary>
-        public bool outputDevicesVisible { get { return (bool)GetValue(outputDevicesVisibleProperty); } set { SetValue(outputDevicesVisibleProperty, value); } }
+        public bool outputDevicesVisible { get { return (bool)GetValue(outputDevicesVisibleProperty); } set { SetValue(outputDevicesVisibleProperty, value); if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(nameof(OutputDevices))); } }
         public static readonly DependencyProperty outputDevicesVisibleProperty = DependencyProperty.Register("outputDevicesVisible", typeof(bool), typeof(MappingMenu), new PropertyMetadata(true));
 
         /// <summary>
         /// This property must be set to true if mapping plugins are required as input to the Mapping Menu
         /// </summary>
-        public bool mappingPluginsVisible { get { return (bool)GetValue(mappingPluginsVisibleProperty); } set { SetValue(mappingPluginsVisibleProperty, value); } }
+        public bool mappingPluginsVisible { get { return (bool)GetValue(mappingPluginsVisibleProperty); } set { SetValue(mappingPluginsVisibleProperty, value); if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(nameof(MappingPlugins))); } }
         public static readonly DependencyProperty mappingPluginsVisibleProperty = DependencyProperty.Register("mappingPluginsVisible", typeof(bool), typeof(MappingMenu), new PropertyMetadata(true));
 
         // CHANNEL VISIBILITY MODIFIERS
@@ -194,10 +194,15 @@ namespace CustomControls_WinX86
             InitializeComponent();
 
             // The global device-list events only notify bindings, and the device lists are
-            // recomputed when they are next read.
-            Global.OutputDeviceListChanged += (s, e) => { if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(nameof(OutputDevices))); };
-            Global.InputDeviceListChanged += (s, e) => { if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(nameof(InputDevices))); };
+            // recomputed when they are next read. The page listens only while it is loaded, so the
+            // static events don't keep it alive; loading notifies once for changes it missed.
+            Loaded += (s, e) => { Global.OutputDeviceListChanged += OutputDeviceListChanged; Global.InputDeviceListChanged += InputDeviceListChanged; OutputDeviceListChanged(s, null); InputDeviceListChanged(s, null); };
+            Unloaded += (s, e) => { Global.OutputDeviceListChanged -= OutputDeviceListChanged; Global.InputDeviceListChanged -= InputDeviceListChanged; };
         }
+
+        private void OutputDeviceListChanged(object s, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) { if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(nameof(OutputDevices))); }
+
+        private void InputDeviceListChanged(object s, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) { if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(nameof(InputDevices))); }
 
         private void ChannelClick(object sender, System.EventArgs e)
         {

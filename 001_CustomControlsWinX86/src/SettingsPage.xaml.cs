@@ -12,6 +12,7 @@ namespace CustomControls_WinX86
 {
     public partial class SettingsPage : System.Windows.Controls.Page
     {
+        private ODIF.SettingGroup settingGroup;
 
         public SettingsPage(ODIF.SettingGroup settingGroup)
         {
@@ -23,8 +24,8 @@ namespace CustomControls_WinX86
             // DockPanel.
             if (settingGroup == null) { ErrorHandling.LogError(this, new Exception("Setting group is null")); return; }
 
-            settingGroup.groups.CollectionChanged += Group_CollectionChanged;
-            settingGroup.settings.CollectionChanged += Group_CollectionChanged;
+            this.settingGroup = settingGroup;
+            Loaded += Page_Loaded;
 
             //Adds description if present
             if (!String.IsNullOrWhiteSpace(settingGroup.description))
@@ -113,7 +114,7 @@ namespace CustomControls_WinX86
                 {
                     foreach (ODIF.SettingGroup group in settingGroup.groups)
                     {
-                        stackPanel.Children.Add(getGroupFormated(group));
+                        if (group.visible) stackPanel.Children.Add(getGroupFormated(group));
                     }
                 }
 
@@ -199,12 +200,12 @@ namespace CustomControls_WinX86
                     (settingControl as System.Windows.Controls.Slider).AutoToolTipPlacement = System.Windows.Controls.Primitives.AutoToolTipPlacement.BottomRight;
                     (settingControl as System.Windows.Controls.Slider).IsSnapToTickEnabled = setting.configuration.ContainsKey("interval");
 
-                    // An "interval" entry turns on snapping to ticks. The tooltip shows
-                    // ceil(interval) decimal places: 0.5 gives 1 place, and 2 gives 2 places.
+                    // An "interval" entry turns on snapping to ticks. The tooltip shows as many
+                    // decimal places as the interval has: 0.5 gives 1 place, 0.25 gives 2, and 2 none.
                     if ((setting.configuration.ContainsKey("interval")))
                     {
                         (settingControl as System.Windows.Controls.Slider).TickFrequency = setting.configuration["interval"];
-                        (settingControl as System.Windows.Controls.Slider).AutoToolTipPrecision = (int)Math.Ceiling(Convert.ToDouble(setting.configuration["interval"]));
+                        (settingControl as System.Windows.Controls.Slider).AutoToolTipPrecision = BitConverter.GetBytes(decimal.GetBits(Convert.ToDecimal(setting.configuration["interval"]))[3])[2];
                     }
                     (settingControl as System.Windows.Controls.Slider).ValueChanged += delegate (object s, RoutedPropertyChangedEventArgs<double> e) { setting.settingValue = (settingControl as System.Windows.Controls.Slider).Value; };
                     break;
@@ -299,9 +300,21 @@ namespace CustomControls_WinX86
             return verticalStackPanel;
         }
 
+        /// <summary>
+        /// The page listens to its group only while it is loaded, so the long-lived group does not
+        /// keep pages that are no longer shown.
+        /// </summary>
+        private void Page_Loaded(object sender, RoutedEventArgs e)
+        {
+            settingGroup.groups.CollectionChanged += Group_CollectionChanged;
+            settingGroup.settings.CollectionChanged += Group_CollectionChanged;
+        }
+
         private void Page_Unloaded(object sender, RoutedEventArgs e)
         {
-
+            if (settingGroup == null) return;
+            settingGroup.groups.CollectionChanged -= Group_CollectionChanged;
+            settingGroup.settings.CollectionChanged -= Group_CollectionChanged;
         }
     }
 }
