@@ -28,6 +28,8 @@ namespace DorbeZa
         static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam);
         [DllImport("user32.dll")]
         static extern int SetForegroundWindow(IntPtr hWnd);
+        [DllImport("user32.dll")]
+        static extern bool DestroyIcon(IntPtr hIcon);
         private const int SW_SHOWNORMAL = 1;
         private const int SW_SHOW = 5;
         private const int SW_SHOWMAXIMIZED = 3;
@@ -57,16 +59,23 @@ namespace DorbeZa
             {
                 // Out matches the In direction of the server in Start. Disposing the writer
                 // flushes and closes the pipe, which ends the first instance's ReadToEnd.
-                using (var pipe = new NamedPipeClientStream(".",
-                             "DorbeZaAppCommandPipe", PipeDirection.Out))
+                try
                 {
-                    using (var cmd = new StreamWriter(pipe))
+                    using (var pipe = new NamedPipeClientStream(".",
+                                 "DorbeZaAppCommandPipe", PipeDirection.Out))
                     {
-                        // Connect has no timeout and waits until the first instance's server is
-                        // accepting connections.
-                        pipe.Connect();
-                        cmd.Write("IMAction:ShowWin");
+                        // Connect waits up to five seconds for the first instance's server to
+                        // accept connections. A first instance started with /safer has none, and
+                        // its window is then only brought forward below.
+                        pipe.Connect(5000);
+                        using (var cmd = new StreamWriter(pipe))
+                        {
+                            cmd.Write("IMAction:ShowWin");
+                        }
                     }
+                }
+                catch (TimeoutException)
+                {
                 }
                 // Besides the pipe message, the window is also found by its title and brought
                 // forward from here.
@@ -107,7 +116,12 @@ namespace DorbeZa
                 // Begin async wait for connections
 
                 Action<NamedPipeServerStream> pipeListener = callBack;
-                AsyncCallback callback = ar => { return; };
+                // An error that ends the listener is logged rather than lost.
+                AsyncCallback callback = ar =>
+                {
+                    try { pipeListener.EndInvoke(ar); }
+                    catch (Exception error) { ErrorHandling.LogError(this, error); }
+                };
 
                 // The listener loop runs on a thread-pool thread, so WaitForConnection does not
                 // block startup.
@@ -126,8 +140,8 @@ namespace DorbeZa
                     createTrayIcon();
                 }
 
-                // The window is built even when it stays hidden. processPipeMessage needs its
-                // Dispatcher, and the tray icon or a second launch can show it later.
+                // The window is built even when it stays hidden, so the tray icon or a second
+                // launch can show it later.
                 appUiInstance = new MainWindow();
 
                 // /noui or the background setting keeps the window hidden at startup.
@@ -148,7 +162,8 @@ namespace DorbeZa
         private void Application_Exit(object sender, ExitEventArgs e)
         {
             // if exit code is 1 then another instance of IM is running and the program's objects were never initialized.
-            if (e.ApplicationExitCode != 1)
+            // After a session end has already shut down and released the mutex, nothing is done twice.
+            if (e.ApplicationExitCode != 1 && !Global.IsShuttingDown)
             {
                 Localization.LocalizedStrings.saveLanguageFiles();
                 Global.Shutdown();
@@ -199,23 +214,32 @@ namespace DorbeZa
 
         /// <summary>
         /// One client is served at a time. Disconnect frees the pipe for the next
-        /// WaitForConnection. IsShuttingDown is checked only between connections.
+        /// WaitForConnection, also after a message failed, which is logged. IsShuttingDown is
+        /// checked only between connections.
         /// </summary>
         private void callBack(NamedPipeServerStream pipe)
         {
             while (!Global.IsShuttingDown)
             {
                 pipe.WaitForConnection();
-                StreamReader reader = new StreamReader(pipe);
-                string message = reader.ReadToEnd();
-                processPipeMessage(message);
+                try
+                {
+                    StreamReader reader = new StreamReader(pipe);
+                    string message = reader.ReadToEnd();
+                    processPipeMessage(message);
+                }
+                catch (Exception error)
+                {
+                    ErrorHandling.LogError(this, error);
+                }
                 pipe.Disconnect();
             }
         }
 
         /// <summary>
         /// Pipe messages arrive on the listener thread, so window work is marshalled through the
-        /// Dispatcher. Messages that are not recognised are only logged.
+        /// application's Dispatcher, which runs it once start-up has built the window. Messages
+        /// that are not recognised are only logged.
         /// </summary>
         private static void processPipeMessage(string message)
         {
@@ -223,7 +247,7 @@ namespace DorbeZa
             switch (message)
             {
                 case "IMAction:ShowWin":
-                    appUiInstance.Dispatcher.Invoke(new Action(
+                    System.Windows.Application.Current.Dispatcher.Invoke(new Action(
                           () =>
                           {
                               // A window that was never shown, or has been closed, reports
@@ -256,6 +280,8 @@ namespace DorbeZa
             icon = new NotifyIcon();
             Bitmap image = new Bitmap(System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/DorbeZa;component/Resources/white-16.png")).Stream);
             IntPtr hIcn = image.GetHicon();
+            DestroyIcon(hIcn);
+            image.Dispose();
 
             // SmallIconSize picks the tray-sized image out of the resource icon.
             icon.Icon = new System.Drawing.Icon(DorbeZa.Properties.Resources.WhiteIcon, SystemInformation.SmallIconSize);

@@ -90,6 +90,7 @@ namespace DorbeZa
 
             // Register for notifications.
             notificationHandle = RegisterDeviceNotification(windowHandle, devBroadcastDeviceInterfaceBuffer, 0);
+            Marshal.FreeHGlobal(devBroadcastDeviceInterfaceBuffer);
         }
 
         /// <summary>

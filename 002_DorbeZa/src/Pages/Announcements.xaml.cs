@@ -17,17 +17,31 @@ namespace DorbeZa.Pages
         {
             InitializeComponent();
 
-            // The download and parsing run on the UI thread inside the constructor, so the page
-            // cannot show until the server answers, and a network or parse error is thrown out of
-            // the constructor.
-            using (var client = new WebClient())
+            // The download runs in the background, so the page shows at once and the list fills
+            // in when the server answers. A network or parse error is logged and the list stays
+            // empty.
+            var client = new WebClient();
+            client.DownloadStringCompleted += (s, e) =>
             {
-                var json = client.DownloadString(ODIF.Global.ServerUrl(@"http://portal.example/ds4wCore.php?function=Announcements"));
-                // Fields in the reply that have no matching property are skipped; properties
-                // missing from the reply stay null.
-                var obj = JsonConvert.DeserializeObject<ICollection<AnnouncementData>>(json);
-                AnnouncementList.ItemsSource = obj;
-            }
+                client.Dispose();
+                if (e.Error != null)
+                {
+                    ODIF.ErrorHandling.LogError(this, new ODIF.Error(e.Error));
+                    return;
+                }
+                try
+                {
+                    // Fields in the reply that have no matching property are skipped; properties
+                    // missing from the reply stay null.
+                    var obj = JsonConvert.DeserializeObject<ICollection<AnnouncementData>>(e.Result);
+                    AnnouncementList.ItemsSource = obj;
+                }
+                catch (JsonException error)
+                {
+                    ODIF.ErrorHandling.LogError(this, new ODIF.Error(error));
+                }
+            };
+            client.DownloadStringAsync(new System.Uri(ODIF.Global.ServerUrl(@"http://portal.example/ds4wCore.php?function=Announcements")));
         }
 
 

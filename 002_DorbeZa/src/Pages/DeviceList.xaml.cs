@@ -17,12 +17,16 @@ namespace DorbeZa.Pages
             // enumerated it builds new wrapper objects.
             InputDeviceListBox.ItemsSource = Global.Plugins.Where(p => p.PluginType == PluginTypes.InputDevice).Where(p => p.isActive).SelectMany(ds => ds.Devices).ToList().Select(x => new DeviceWithMenuItemWrapper(x));
             OutputDeviceListBox.ItemsSource = Global.Plugins.Where(p => p.PluginType == PluginTypes.OutputDevice).Where(p => p.isActive).SelectMany(ds => ds.Devices).ToList().Select(x => new DeviceWithMenuItemWrapper(x));
-            // All four events run the same refresh; the page never unsubscribes, so these static
-            // events keep it alive after it leaves.
-            Global.InputDeviceListChanged += Global_DeviceStateChanged;
-            Global.OutputDeviceListChanged += Global_DeviceStateChanged;
-            Global.DeviceStateChanged += Global_DeviceStateChanged;
-            Global.PluginInitilized += Global_DeviceStateChanged;
+            // All four events run the same refresh. The page listens only while it is loaded, so
+            // these static events don't keep it alive after it leaves; loading refreshes once.
+            Loaded += (s, e) =>
+            {
+                Global.InputDeviceListChanged += Global_DeviceStateChanged;
+                Global.OutputDeviceListChanged += Global_DeviceStateChanged;
+                Global.DeviceStateChanged += Global_DeviceStateChanged;
+                Global.PluginInitilized += Global_DeviceStateChanged;
+                Global_DeviceStateChanged(s, e);
+            };
 
         }
 
@@ -49,6 +53,10 @@ namespace DorbeZa.Pages
 
         private void DeviceListBox_Unloaded(object sender, RoutedEventArgs e)
         {
+            Global.InputDeviceListChanged -= Global_DeviceStateChanged;
+            Global.OutputDeviceListChanged -= Global_DeviceStateChanged;
+            Global.DeviceStateChanged -= Global_DeviceStateChanged;
+            Global.PluginInitilized -= Global_DeviceStateChanged;
         }
 
         private void DeviceListBox_Initialized(object sender, System.EventArgs e)

@@ -36,6 +36,12 @@ namespace DorbeZa.Pages
 			WebClient client = new WebClient();
 			client.DownloadFileCompleted += (s, ev) =>
 			{
+				if (ev.Error != null)
+				{
+					(sender as Button).Content = "Update";
+					ErrorHandling.LogError(this, new Error(ev.Error));
+					return;
+				}
 				(sender as Button).Content = "Restart to install";
 			};
 			client.DownloadFileAsync(new Uri(plugin.PluginServerInfo.fileURL), System.IO.Path.Combine(Global.DataDirectory, "downloads", plugin.PluginServerInfo.url_download) + ".pending");

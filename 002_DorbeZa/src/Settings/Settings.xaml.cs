@@ -126,13 +126,12 @@ namespace DorbeZa.Settings
                     }
                 }
                 
-                // Subgroups are added here without a visibility check, unlike the groups in the
-                // tree and tab layouts.
+                // Hidden subgroups are skipped, as in the tree and tab layouts.
                 if (settingGroup.getDepth() == 1)
                 {
                     foreach (SettingGroup subGroup in settingGroup.groups)
                     {
-                        settingStackPanel.Children.Add(getGroupFormated(subGroup));
+                        if (subGroup.visible) settingStackPanel.Children.Add(getGroupFormated(subGroup));
                     }
                 }
                 SettingsDockPanel.Children.Add(settingStackPanel);
@@ -250,12 +249,12 @@ namespace DorbeZa.Settings
                     (settingControl as Slider).Width = 200;
                     (settingControl as Slider).AutoToolTipPlacement = System.Windows.Controls.Primitives.AutoToolTipPlacement.BottomRight;
                     (settingControl as Slider).IsSnapToTickEnabled = setting.configuration.ContainsKey("interval");
-                    // With an interval the thumb snaps to multiples of it; without one the value
-                    // moves freely.
+                    // With an interval the thumb snaps to multiples of it, and the tooltip shows as
+                    // many decimal places as the interval has; without one the value moves freely.
                     if (setting.configuration.ContainsKey("interval"))
                     {
                         (settingControl as Slider).TickFrequency = setting.configuration["interval"];
-                        (settingControl as Slider).AutoToolTipPrecision = setting.configuration["interval"];
+                        (settingControl as Slider).AutoToolTipPrecision = BitConverter.GetBytes(decimal.GetBits(Convert.ToDecimal(setting.configuration["interval"]))[3])[2];
                     }
                     (settingControl as Slider).ValueChanged += delegate (object s, RoutedPropertyChangedEventArgs<double> e)
                     {
