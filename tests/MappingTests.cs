@@ -56,6 +56,23 @@ namespace DorbeZa.Tests
             Assert.False(channel("TestOut.outOut1.outY").IsInUse);
             source.Value = true;
             Assert.False(channel("TestOut.outOut1.outX").Value);
+
+            var noTargetList = new InitialMappingConnector(source) { Mappings = null };
+            noTargetList.Connectors.Add(new MappingConnector { Mappings = { channel("TestOut.outOut1.outY") } });
+            Global.Mappings.Add(noTargetList);
+            Assert.True(channel("TestOut.outOut1.outY").IsInUse);
+        }
+
+        [Fact]
+        public void AnAxisCentresBetweenItsLimits()
+        {
+            var axis = (JoyAxis)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(JoyAxis));
+            axis.min_Value = -1;
+            axis.max_Value = 1;
+            Assert.Equal(0, axis.center_Value);
+            axis.min_Value = 0;
+            axis.max_Value = 255;
+            Assert.Equal(128, axis.center_Value);
         }
 
         [Fact]

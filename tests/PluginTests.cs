@@ -93,9 +93,42 @@ namespace DorbeZa.Tests
             Assert.True(pad.UpdateAvailable);
             serverInfo.SetValue(pad, new DLFile { release = "0.9" });
             Assert.False(pad.UpdateAvailable);
+            serverInfo.SetValue(pad, new DLFile { release = "beta" });
+            Assert.False(pad.UpdateAvailable);
+
+            Assert.Equal(typeof(UnversionedPlugin).Assembly.GetName().Version, new PluginContainer(typeof(UnversionedPlugin)).PluginVersion);
 
             Assert.True(new DLFile { file_id = "0" }.isInstalled);
             Assert.False(new DLFile { file_id = "42" }.isInstalled);
+        }
+
+        [PluginInfo(PluginName = "Unversioned")]
+        private class UnversionedPlugin : InputModificationPlugin
+        {
+        }
+
+        [Fact]
+        public void ACollectionMadeWithoutAContextRaisesChangesMadeUnderOne()
+        {
+            AsyncObservableCollection<int> collection = null;
+            var maker = new System.Threading.Thread(() => collection = new AsyncObservableCollection<int>());
+            maker.Start();
+            maker.Join();
+            var actions = new List<NotifyCollectionChangedAction>();
+            collection.CollectionChanged += (s, e) => actions.Add(e.Action);
+
+            System.Threading.SynchronizationContext previous = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Threading.SynchronizationContext());
+            try
+            {
+                collection.Add(1);
+                collection.Remove(1);
+            }
+            finally
+            {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
+            }
+            Assert.Equal(new[] { NotifyCollectionChangedAction.Add, NotifyCollectionChangedAction.Remove }, actions);
         }
     }
 }

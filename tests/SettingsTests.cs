@@ -72,6 +72,40 @@ namespace DorbeZa.Tests
             Assert.Same(real.Parent, dormant.Parent);
             real.Value = true;
             Assert.True(dormant.Value);
+
+            (pad.Instance as DynamicDeviceList).AddDevice();
+            var handlers = (System.Delegate)typeof(DeviceChannel).GetField("PropertyChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(real);
+            Assert.Single(handlers.GetInvocationList(), h => h.Target == dormant);
+
+            var notYetLinked = new DormantDeviceChannel("TestPad.inPad1.inA");
+            (pad.Instance as DynamicDeviceList).RemoveDevice(pad.Devices.Last());
+            Assert.Null(notYetLinked.Parent);
+        }
+
+        [Fact]
+        public void ASettingsOverlayGoesToItsOwnHandlersAndElseToTheSettingsPage()
+        {
+            var group = new SettingGroup("Overlay", "");
+            SettingGroup edited = null, overlaid = null;
+            System.EventHandler<EditSettingsEventArgs> onEdit = (s, e) => edited = e.settingGroup;
+            System.EventHandler<EditSettingsEventArgs> onOverlay = (s, e) => overlaid = e.settingGroup;
+            Global.EditSettingsCalled += onEdit;
+            try
+            {
+                Global.PopupSettingsOverlay(group);
+                Assert.Same(group, edited);
+
+                edited = null;
+                Global.PopupSettingsOverlayCalled += onOverlay;
+                Global.PopupSettingsOverlay(group);
+                Assert.Same(group, overlaid);
+                Assert.Null(edited);
+            }
+            finally
+            {
+                Global.EditSettingsCalled -= onEdit;
+                Global.PopupSettingsOverlayCalled -= onOverlay;
+            }
         }
 
         [Fact]

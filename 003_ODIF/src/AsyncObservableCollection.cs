@@ -20,7 +20,8 @@ namespace ODIF
     {
         /// <summary>
         /// Captures the creating thread's context, and notifications are marshalled back to it. On
-        /// a thread without a context this is null.
+        /// a thread without a context this is null, and notifications are raised on the calling
+        /// thread.
         /// </summary>
         private SynchronizationContext _synchronizationContext = SynchronizationContext.Current;
 
@@ -56,6 +57,10 @@ namespace ODIF
                     // Send the PreviewRemove event to the creator thread
                     _synchronizationContext.Send(RaisePreviewRemove, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, this.IndexOf(item)));
             }
+            else
+            {
+                    RaisePreviewRemove(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, this.IndexOf(item)));
+            }
             // The removal happens whether or not a preview was raised.
             base.Remove(item);
         }
@@ -82,6 +87,10 @@ namespace ODIF
                 {
                     // Send the CollectionChanged event to the creator thread
                     _synchronizationContext.Send(RaiseCollectionChanged, e);
+                }
+                else
+                {
+                    RaiseCollectionChanged(e);
                 }
             }
         }
@@ -126,6 +135,10 @@ namespace ODIF
                 {
                     // Send the PropertyChanged event to the creator thread
                     _synchronizationContext.Send(RaisePropertyChanged, e);
+                }
+                else
+                {
+                    RaisePropertyChanged(e);
                 }
 
 

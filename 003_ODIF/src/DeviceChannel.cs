@@ -218,8 +218,9 @@ namespace ODIF
         /// <returns></returns>
         private int recursiveMappingCheck(MappingConnector mapping)
         {
-            // Counts entries equal to this channel, at this level and in every nested connector.
-            return mapping.Mappings.Where(m => m == this).Count() + mapping.Connectors.Sum(c => recursiveMappingCheck(c));
+            // Counts entries equal to this channel, at this level and in every nested connector. A
+            // missing Mappings or Connectors list counts as empty, as in the first pass.
+            return (mapping.Mappings?.Where(m => m == this).Count() ?? 0) + (mapping.Connectors?.Sum(c => recursiveMappingCheck(c)) ?? 0);
         }
         #endregion
 

@@ -117,7 +117,7 @@ namespace ODIF
 
                 _channels.Remove(deviceChannel);
 
-                
+                Hash.BuildHash();
 
                 if(ChannelRemoved != null)
                      ChannelRemoved(this, new ChannelEventArgs() { Channel = deviceChannel, Device = _parentDevice });

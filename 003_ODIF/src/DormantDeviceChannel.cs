@@ -17,11 +17,13 @@ namespace ODIF
         {
             set
             {
-                // Null and unchanged paths are ignored. Each accepted change adds another pair of
-                // list-change handlers.
+                // Null and unchanged paths are ignored. The list-change handlers are added once,
+                // whatever the number of changes.
                 if (value != _channelPath && value != null)
                 {
                     _channelPath = value;
+                    Global.InputDeviceListChanged -= Global_DeviceListChanged;
+                    Global.OutputDeviceListChanged -= Global_DeviceListChanged;
                     Global.InputDeviceListChanged += Global_DeviceListChanged;
                     Global.OutputDeviceListChanged += Global_DeviceListChanged;
                 }
@@ -31,12 +33,14 @@ namespace ODIF
 
         private void Global_DeviceListChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            if (e.Action.HasFlag(System.Collections.Specialized.NotifyCollectionChangedAction.Add) == false) return;
+            if (e.Action != System.Collections.Specialized.NotifyCollectionChangedAction.Add) return;
             
             // After linking, description, icon, value and handle are copied once, then property
-            // changes are mirrored both ways by reflected property name.
+            // changes are mirrored both ways by reflected property name. A later addition links
+            // anew, moving the handlers from the channel linked before.
             if(Global.Hashes.ContainsKey(channelPath))
             {
+                if (linkedChannel != null) linkedChannel.PropertyChanged -= LinkedChannel_PropertyChanged;
                 linkedChannel = Global.Hashes[channelPath];
 
                 Global.ParentStore.AddUnique(this, linkedChannel.Parent);
@@ -46,6 +50,7 @@ namespace ODIF
                 this.ChannelIcon = linkedChannel.ChannelIcon;
                 this.Value = linkedChannel.Value;
                 linkedChannel.PropertyChanged += LinkedChannel_PropertyChanged;
+                this.PropertyChanged -= DormantDeviceChannel_PropertyChanged;
                 this.PropertyChanged += DormantDeviceChannel_PropertyChanged;
             }
         }

@@ -217,6 +217,7 @@ namespace ODIF
                     // so turning the option off twice is harmless.
                     rkApp.DeleteValue("DorbeZa", false);
                 }
+                rkApp.Close();
             };
         }
 
@@ -285,6 +286,7 @@ namespace ODIF
                 {
                     ErrorHandling.LogError(this, new Exception("Failed to install " + download + " Reason code: " + p.ExitCode));
                 }
+                p.Dispose();
             }
         }
 
@@ -370,7 +372,7 @@ namespace ODIF
                 installedPlugins.loadSettings();
                 foreach (PluginContainer p in Plugins)
                 {
-                    Console.WriteLine(LocalizedStrings.Retreive("Found Plugin") + " " + p.PluginType.GetType().DeclaringType + "...");
+                    Console.WriteLine(LocalizedStrings.Retreive("Found Plugin") + " " + p.PluginName + "...");
                     // With loadOnly set, plugins are discovered and registered but none are
                     // activated.
                     if (installedPlugins.getSetting(p.PluginName, "Active") && !loadOnly)

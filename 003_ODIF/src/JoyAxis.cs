@@ -16,9 +16,9 @@ namespace ODIF
         public double center_Value {
             get
             {
-                // Half the span, rounded up to a whole number. With the defaults -1..1 this gives
-                // 1; with 0..255 it gives 128.
-                return (int)Math.Ceiling((double)(max_Value - min_Value) / 2);
+                // The minimum plus half the span, rounded up to a whole number. With the defaults
+                // -1..1 this gives 0; with 0..255 it gives 128.
+                return min_Value + (int)Math.Ceiling((double)(max_Value - min_Value) / 2);
             }
         }
         #endregion

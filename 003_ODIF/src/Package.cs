@@ -370,9 +370,9 @@ namespace ODIF
         public static event EventHandler<EditSettingsEventArgs> PopupSettingsOverlayCalled;
         public static void PopupSettingsOverlay(SettingGroup mySettingGroup)
         {
-            // This raises EditSettingsCalled, not PopupSettingsOverlayCalled, and always shows a
-            // save button without autosave.
-            EventHandler<EditSettingsEventArgs> popupSettingsOverlayCalled = EditSettingsCalled;
+            // This raises PopupSettingsOverlayCalled, or EditSettingsCalled while nothing handles
+            // the overlay, and always shows a save button without autosave.
+            EventHandler<EditSettingsEventArgs> popupSettingsOverlayCalled = PopupSettingsOverlayCalled ?? EditSettingsCalled;
             if (popupSettingsOverlayCalled != null)
             {
                 popupSettingsOverlayCalled(null, new EditSettingsEventArgs(mySettingGroup, true, false));

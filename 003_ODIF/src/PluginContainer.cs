@@ -200,8 +200,8 @@ namespace ODIF
             get
             {
                 // A missing attribute, a null version string or one Version cannot parse ("1.2"
-                // parses, "1" does not) falls back to the assembly version. That fallback reads
-                // Assembily, which only the path and assembly overloads of loadPlugin set.
+                // parses, "1" does not) falls back to the assembly version: that of Assembily, or,
+                // before it is set, that of the plugin class.
                 try
                 {
                     if (Attribute.GetCustomAttributes(_PluginClassType).Where(t => t is PluginInfo).Count() > 0)
@@ -216,7 +216,7 @@ namespace ODIF
                 {
                 }
 
-                return Assembily.GetName().Version;
+                return (Assembily ?? _PluginClassType.Assembly).GetName().Version;
             }
         }
 
@@ -341,15 +341,16 @@ namespace ODIF
         {
             get
             {
-                // No server info or an empty release means no update. Otherwise Version ordering
-                // decides, so release "1.10" is newer than 1.9. A release string Version cannot
-                // parse throws here.
+                // No server info or an empty release means no update, and so does a release
+                // string Version cannot parse. Otherwise Version ordering decides, so release
+                // "1.10" is newer than 1.9.
                 if (this.PluginServerInfo == null || string.IsNullOrWhiteSpace(this.PluginServerInfo.release))
                 {
                     return false;
                 }
 
-                return new Version(this.PluginServerInfo.release) > this.PluginVersion;
+                Version release;
+                return Version.TryParse(this.PluginServerInfo.release, out release) && release > this.PluginVersion;
             }
         }
 

@@ -49,8 +49,10 @@ namespace ODIF
 						? Formatting.Indented : Formatting.None;
 				File.WriteAllText(System.IO.Path.Combine(Global.DataDirectory, "settings", path + ".json"), JsonConvert.SerializeObject(settingGroup, formatFile, jSerializeSettings));
             }
-            catch
-            { }
+            catch (Exception e)
+            {
+                ErrorHandling.LogError(settingGroup, e);
+            }
         }
 
         public static void loadSettings(this SettingGroup settingGroup, string fileName = "")
@@ -120,8 +122,10 @@ namespace ODIF
 				jSerializeSettings.Converters.Add(new KeyedIListMergeConverter(jSerializeSettings.ContractResolver));
 				JsonConvert.PopulateObject(data, settingGroup, jSerializeSettings);
 			}
-            catch
-            { }
+            catch (Exception e)
+            {
+                ErrorHandling.LogError(settingGroup, e);
+            }
         }
 
         public static int getDepth(this SettingGroup group, int depth = 0)
@@ -170,7 +174,7 @@ namespace ODIF
             {
                 if (pathPart == settingPath.Last())
                 {
-                    Setting path = currentGroup.settings.First((s) => s.name == pathPart);
+                    Setting path = currentGroup.settings.FirstOrDefault((s) => s.name == pathPart);
                     if (path == null)
                         throw new Exception("Bad Path");
                     else return path;
@@ -189,12 +193,12 @@ namespace ODIF
 			{
 				if (pathPart == groupPath.Last())
 				{
-					SettingGroup path = currentGroup.groups.First((g) => g.name == pathPart);
+					SettingGroup path = currentGroup.groups.FirstOrDefault((g) => g.name == pathPart);
 					if (path == null)
 						throw new Exception("Bad Path");
 					else return path;
 				}
-				currentGroup = currentGroup.groups.First((g) => g.name == pathPart);
+				currentGroup = currentGroup.groups.FirstOrDefault((g) => g.name == pathPart);
 				if (currentGroup == null)
 					throw new Exception("Bad Path");
 			}
@@ -208,7 +212,7 @@ namespace ODIF
             {
                 if (pathPart == settingPath.Last())
                 {
-                    Setting path = currentGroup.settings.First((s) => s.name == pathPart);
+                    Setting path = currentGroup.settings.FirstOrDefault((s) => s.name == pathPart);
                     if (path == null)
                         throw new Exception("Bad Path");
                     else
@@ -217,7 +221,7 @@ namespace ODIF
                         return path;
                     }
                 }
-                currentGroup = currentGroup.groups.First((g) => g.name == pathPart);
+                currentGroup = currentGroup.groups.FirstOrDefault((g) => g.name == pathPart);
                 if (currentGroup == null)
                     throw new Exception("Bad Path");
             }

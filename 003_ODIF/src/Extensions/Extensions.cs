@@ -22,11 +22,11 @@ namespace ODIF.Extensions
         /// </summary>
         public static ImageSource ToImageSource(this Icon icon)
         {
-            Icon i = new Icon(icon, new System.Drawing.Size(64, 64));
-            return Imaging.CreateBitmapSourceFromHIcon(
-                i.Handle,
-                Int32Rect.Empty,
-                BitmapSizeOptions.FromEmptyOptions());
+            using (Icon i = new Icon(icon, new System.Drawing.Size(64, 64)))
+                return Imaging.CreateBitmapSourceFromHIcon(
+                    i.Handle,
+                    Int32Rect.Empty,
+                    BitmapSizeOptions.FromEmptyOptions());
         }
         public static ImageSource ToImageSource(this System.Drawing.Bitmap bitmap)
         {
