@@ -17,11 +17,28 @@ namespace DorbeZa.Pages
 			this.InitializeComponent();
 			LBinstalledPlugins.ItemsSource = Global.Plugins;
             DLCategory cat = new DLCategory();
-            using (WebClient client = new WebClient())
+            // The catalogue loads in the background, so the page shows at once; a network or
+            // parse error is logged and the tree stays empty.
+            WebClient client = new WebClient();
+            client.DownloadStringCompleted += (s, e) =>
             {
-                Newtonsoft.Json.JsonConvert.PopulateObject(client.DownloadString(Global.ServerUrl("https://cloud.example/IM_CloudInterface/core.php?function=dlCat&id=6")), cat);
-            }
-            catBrowserTree.Items.Add((object)cat);
+                client.Dispose();
+                if (e.Error != null)
+                {
+                    ErrorHandling.LogError(this, new Error(e.Error));
+                    return;
+                }
+                try
+                {
+                    Newtonsoft.Json.JsonConvert.PopulateObject(e.Result, cat);
+                    catBrowserTree.Items.Add((object)cat);
+                }
+                catch (Newtonsoft.Json.JsonException error)
+                {
+                    ErrorHandling.LogError(this, new Error(error));
+                }
+            };
+            client.DownloadStringAsync(new Uri(Global.ServerUrl("https://cloud.example/IM_CloudInterface/core.php?function=dlCat&id=6")));
 		}
 
         private void configurePluginButton_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -67,9 +84,18 @@ namespace DorbeZa.Pages
 		private void catBrowserTree_SelectedItemChanged(object sender, System.Windows.RoutedPropertyChangedEventArgs<object> e)
         {
             ODIF.DLCategory cat = e.NewValue as ODIF.DLCategory;
-            using (WebClient client = new WebClient())
+            // A category that can't be fetched is logged and leaves the list as it was.
+            try
             {
-                cat = Newtonsoft.Json.JsonConvert.DeserializeObject<DLCategory>(client.DownloadString(Global.ServerUrl("https://cloud.example/IM_CloudInterface/core.php?function=dlCat&id=" + cat.id)));
+                using (WebClient client = new WebClient())
+                {
+                    cat = Newtonsoft.Json.JsonConvert.DeserializeObject<DLCategory>(client.DownloadString(Global.ServerUrl("https://cloud.example/IM_CloudInterface/core.php?function=dlCat&id=" + cat.id)));
+                }
+            }
+            catch (WebException error)
+            {
+                ErrorHandling.LogError(this, new Error(error));
+                return;
             }
             pluginBrowserList.ItemsSource = cat.files;
         }
