@@ -71,11 +71,13 @@ namespace CustomControls_WinX86
         {
             InitializeComponent();
             OuterSP.Background = (BackgroundColor);
-            // Runs for Channel changes made after construction, such as through a binding.
-            DependencyPropertyDescriptor.FromProperty(ChannelProperty, typeof(ChannelBox)).AddValueChanged(this, Channel_ValueChanged);
+            // Channel changes made while the box is loaded, such as through a binding, reach
+            // Channel_ValueChanged; loading takes up any change made before.
             Loaded += ChannelBox_Loaded;
             Unloaded += ChannelBox_Unloaded;
         }
+
+        private static readonly DependencyPropertyDescriptor ChannelDescriptor = DependencyPropertyDescriptor.FromProperty(ChannelProperty, typeof(ChannelBox));
 
         private DeviceChannel subscribedChannel;
 
@@ -103,7 +105,7 @@ namespace CustomControls_WinX86
         /// </summary>
         private void ChannelBox_Unloaded(object sender, RoutedEventArgs e)
         {
-            DependencyPropertyDescriptor.FromProperty(ChannelProperty, typeof(ChannelBox)).RemoveValueChanged(this, Channel_ValueChanged);
+            ChannelDescriptor.RemoveValueChanged(this, Channel_ValueChanged);
             if (subscribedChannel != null)
             {
                 subscribedChannel.PropertyChanged -= Channel_PropertyChanged;
@@ -113,8 +115,8 @@ namespace CustomControls_WinX86
 
         private void ChannelBox_Loaded(object sender, RoutedEventArgs e)
         {
-            DependencyPropertyDescriptor.FromProperty(ChannelProperty, typeof(ChannelBox)).RemoveValueChanged(this, Channel_ValueChanged);
-            DependencyPropertyDescriptor.FromProperty(ChannelProperty, typeof(ChannelBox)).AddValueChanged(this, Channel_ValueChanged);
+            ChannelDescriptor.RemoveValueChanged(this, Channel_ValueChanged);
+            ChannelDescriptor.AddValueChanged(this, Channel_ValueChanged);
             Channel_ValueChanged(this, EventArgs.Empty);
         }
 
@@ -133,16 +135,13 @@ namespace CustomControls_WinX86
             InitializeComponent();
 
             // Channel is set before the value-changed handler is attached, so this assignment does
-            // not reach it. That is why the initial channel is coloured and subscribed explicitly
-            // below.
+            // not reach it. That is why the initial channel is coloured here; loading subscribes
+            // to it.
             this.Channel = channel;
             OuterSP.Background = (BackgroundColor);
 
-            DependencyPropertyDescriptor.FromProperty(ChannelProperty, typeof(ChannelBox)).AddValueChanged(this, Channel_ValueChanged);
             Loaded += ChannelBox_Loaded;
             Unloaded += ChannelBox_Unloaded;
-
-            Channel_ValueChanged(this, EventArgs.Empty);
         }
 
         private void Grid_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
