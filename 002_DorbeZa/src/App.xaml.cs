@@ -84,7 +84,7 @@ namespace DorbeZa
                 ShowWindow(IMWindowHandle, SW_RESTORE);
                 ShowWindow(IMWindowHandle, 10);
                 SetForegroundWindow(IMWindowHandle);
-                var result = SendMessage(IMWindowHandle, WM_SHOWWINDOW, IntPtr.Zero, new IntPtr(SW_PARENTOPENING));
+                SendMessage(IMWindowHandle, WM_SHOWWINDOW, IntPtr.Zero, new IntPtr(SW_PARENTOPENING));
                 // Exit code 1 marks this instance as a duplicate that loaded nothing.
                 // Application_Exit skips saving and shutdown for that code.
                 Environment.Exit(1);
@@ -115,7 +115,7 @@ namespace DorbeZa
                 var pipe = new NamedPipeServerStream("DorbeZaAppCommandPipe", PipeDirection.In);
                 // Begin async wait for connections
 
-                Action<NamedPipeServerStream> pipeListener = callBack;
+                Action<NamedPipeServerStream> pipeListener = listenOnPipe;
                 // An error that ends the listener is logged rather than lost.
                 AsyncCallback callback = ar =>
                 {
@@ -217,7 +217,7 @@ namespace DorbeZa
         /// WaitForConnection, also after a message failed, which is logged. IsShuttingDown is
         /// checked only between connections.
         /// </summary>
-        private void callBack(NamedPipeServerStream pipe)
+        private void listenOnPipe(NamedPipeServerStream pipe)
         {
             while (!Global.IsShuttingDown)
             {

@@ -95,9 +95,9 @@ namespace DorbeZa
                 Process.Start("https://device-remap.example/help");
             };
             Help.Items.Add(Hdocs);
-            ApplicationMenuItem Hhelp = new ApplicationMenuItem("About Input Mapper", "");
-            Hhelp.Clicked += (se, ev) => Global.NavigateMainPage(new Pages.About());
-            Help.Items.Add(Hhelp);
+            ApplicationMenuItem Habout = new ApplicationMenuItem("About Input Mapper", "");
+            Habout.Clicked += (se, ev) => Global.NavigateMainPage(new Pages.About());
+            Help.Items.Add(Habout);
         }
     }
 }

@@ -160,23 +160,23 @@ namespace ODIF
             this.Settings.groups.Add(updateSettings);
             SettingGroup advancedSettings = new SettingGroup("Advanced settings", "");
             this.Settings.groups.Add(advancedSettings);
-            Setting new3 = new Setting("Format settings files for readibility", "Uses indents and linebreaks to make the settings files more human readable at the expense of larger file sizes.", SettingControl.Checkbox, SettingType.Bool, false, true, true);
-            new3.descriptionVisibility = DescriptionVisibility.SubText;
-            advancedSettings.settings.Add(new3);
+            Setting formatSettingsFiles = new Setting("Format settings files for readibility", "Uses indents and linebreaks to make the settings files more human readable at the expense of larger file sizes.", SettingControl.Checkbox, SettingType.Bool, false, true, true);
+            formatSettingsFiles.descriptionVisibility = DescriptionVisibility.SubText;
+            advancedSettings.settings.Add(formatSettingsFiles);
             Setting serverAddress = new Setting("Server address", "Where the program asks for plugins, updates, login and announcements; empty for the fixed hosts.", SettingControl.TextField, SettingType.Text, "", true, true);
             advancedSettings.settings.Add(serverAddress);
             SettingGroup startupSettings = new SettingGroup("Startup settings", "");
             main.groups.Add(startupSettings);
             SettingGroup uiSettings = new SettingGroup("UI settings", "");
             main.groups.Add(uiSettings);
-            Setting new2 = new Setting("Minimize button action", "", SettingControl.Dropdown, SettingType.Text, "Close UI", true, true);
-            new2.configuration.Add("options", new List<String> { "Minimize to taskbar", "Close UI", "Shutdown IM with prompt", "Shutdown IM without prompt" });
-            uiSettings.settings.Add(new2);
-            Setting new4 = new Setting("Close button action", "", SettingControl.Dropdown, SettingType.Text, "Shutdown IM with prompt", true, true);
-            new4.configuration.Add("options", new List<String> { "Minimize to taskbar", "Close UI", "Shutdown IM with prompt", "Shutdown IM without prompt" });
-            uiSettings.settings.Add(new4);
-            Setting new5 = new Setting("Show system tray icon", "Requires restart.", SettingControl.Checkbox, SettingType.Bool, true, true, true);
-            uiSettings.settings.Add(new5);
+            Setting minimizeButtonAction = new Setting("Minimize button action", "", SettingControl.Dropdown, SettingType.Text, "Close UI", true, true);
+            minimizeButtonAction.configuration.Add("options", new List<String> { "Minimize to taskbar", "Close UI", "Shutdown IM with prompt", "Shutdown IM without prompt" });
+            uiSettings.settings.Add(minimizeButtonAction);
+            Setting closeButtonAction = new Setting("Close button action", "", SettingControl.Dropdown, SettingType.Text, "Shutdown IM with prompt", true, true);
+            closeButtonAction.configuration.Add("options", new List<String> { "Minimize to taskbar", "Close UI", "Shutdown IM with prompt", "Shutdown IM without prompt" });
+            uiSettings.settings.Add(closeButtonAction);
+            Setting showTrayIcon = new Setting("Show system tray icon", "Requires restart.", SettingControl.Checkbox, SettingType.Bool, true, true, true);
+            uiSettings.settings.Add(showTrayIcon);
             SettingGroup localizationSettings = new SettingGroup("Localization settings", "");
             main.groups.Add(localizationSettings);
             Setting language = new Setting("Override default language", "", SettingControl.Dropdown, SettingType.Text, CultureInfo.CurrentUICulture.ToString(), true, true);
@@ -240,8 +240,8 @@ namespace ODIF
                 // Loading by AssemblyName instead of by path puts the assembly in the default load
                 // context. Any failure, such as a non-.NET DLL, is swallowed so one bad file does
                 // not stop the scan.
-                Assembly priorToCurrentAssembly = Assembly.Load(AssemblyName.GetAssemblyName(path));
-                LoadPluginFromAssembly(priorToCurrentAssembly);
+                Assembly pluginAssembly = Assembly.Load(AssemblyName.GetAssemblyName(path));
+                LoadPluginFromAssembly(pluginAssembly);
             }
             catch
             {

@@ -32,7 +32,7 @@ namespace DorbeZa.Pages
 
             // Tested as a flag, so a response that combines Success with other flags still counts
             // as signed in.
-            if ((response).HasFlag(AuthenticationResponse.Success))
+            if (response.HasFlag(AuthenticationResponse.Success))
             {
 
                 Global.NavigateMainPage(new DeviceList());

@@ -31,7 +31,7 @@ namespace DorbeZa.Pages
                 try
                 {
                     Newtonsoft.Json.JsonConvert.PopulateObject(e.Result, cat);
-                    catBrowserTree.Items.Add((object)cat);
+                    catBrowserTree.Items.Add(cat);
                 }
                 catch (Newtonsoft.Json.JsonException error)
                 {
